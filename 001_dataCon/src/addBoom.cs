@@ -1,0 +1,8 @@
+namespace dataCon 
+{
+    public struct addBoom 
+    {
+        int _speed;
+        public int speed { get => _speed; set => _speed = value; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+namespace dataCon 
+{
+    public struct addOldUser 
+    {
+        List<oldUser> _oldUsers;
+        public List<oldUser> oldUsers { get => _oldUsers; set => _oldUsers = value; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace dataCon 
+{
+    public enum aniSkin 
+    {
+        donwUp, slowUp, slowDown, stop
+    }
+}

@@ -1,0 +1,7 @@
+namespace dataCon 
+{
+    public enum awardSkin 
+    {
+        hp, mp
+    } 
+}

@@ -1,0 +1,7 @@
+namespace dataCon 
+{
+    public enum emFireSkin 
+    {
+        one, two, tree, bossBoom
+    }
+}

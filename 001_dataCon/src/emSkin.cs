@@ -1,0 +1,7 @@
+namespace dataCon 
+{
+    public enum emSkin 
+    {
+        smart, big, biger, boss
+    }    
+}

@@ -1,0 +1,7 @@
+namespace dataCon 
+{
+    public enum presonSkin 
+    {
+        spFire, EmFire, Em, Boss, award, Null
+    }
+}

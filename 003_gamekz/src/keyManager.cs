@@ -1,0 +1,166 @@
+using System;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
+using dataCon;
+
+namespace gamekz
+{
+    /// <summary>
+    /// Polls KeyHandler on every timer tick and raises keyEvent twice per tick: once for movement
+    /// (W, A, S, D) and once for fire (J, K, L).
+    /// </summary>
+    public class keyManager
+    {
+        private KeyHandler kh = new KeyHandler();
+        /// <summary>
+        /// 按键代理
+        /// </summary>
+        /// <param name="state"></param>
+        public delegate void keyDelegate(keyStateEnum state);
+
+        private keyDelegate keyDogs;
+
+        /// <summary>
+        /// 用于注册按键事件的event
+        /// </summary>
+        public event keyDelegate keyEvent
+        {
+            add { this.keyDogs += value; }
+            remove { this.keyDogs -= value; }
+        }
+        /// <summary>
+        /// 用于驱动按键检测的计时器
+        /// </summary>
+        internal DispatcherTimer Heart
+        {
+            // Each assignment adds another Tick subscription, so assigning two timers polls the
+            // keys on both.
+            set
+            {
+                value.Tick += new EventHandler(keyLoop_Tick);
+            }
+        }
+
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        /// <param name="target"></param>
+        public keyManager(UserControl target)
+        {
+            kh.Attach(target);
+        }
+
+        /// <summary>
+        /// keyloop的tick方法，每次检测当前按键并调用事件
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void keyLoop_Tick(object sender, EventArgs e)
+        {
+
+            // The movement group raises exactly one state every tick, and empty when no movement
+            // key is down.
+            if (kh.IsKeyPressed(Key.W) || kh.IsKeyPressed(Key.S) || kh.IsKeyPressed(Key.D) || kh.IsKeyPressed(Key.A))
+            {
+                // Diagonals are tested first, and A beats D. For example, A+W+D gives W_A, A+D
+                // gives A, and W+S with no A or D gives S.
+                if (kh.IsKeyPressed(Key.A) & kh.IsKeyPressed(Key.W))
+                {
+                    doKeys(keyStateEnum.W_A);
+                }
+                else if (kh.IsKeyPressed(Key.A) & kh.IsKeyPressed(Key.S))
+                {
+                    doKeys(keyStateEnum.S_A);
+                }
+                else if (kh.IsKeyPressed(Key.D) & kh.IsKeyPressed(Key.W))
+                {
+                    doKeys(keyStateEnum.W_D);
+                }
+                else if (kh.IsKeyPressed(Key.D) & kh.IsKeyPressed(Key.S))
+                {
+                    doKeys(keyStateEnum.S_D);
+                }
+                else if (kh.IsKeyPressed(Key.A))
+                {
+                    doKeys(keyStateEnum.A);
+                }
+                else if (kh.IsKeyPressed(Key.D))
+                {
+                    doKeys(keyStateEnum.D);
+                }
+                else if (kh.IsKeyPressed(Key.S))
+                {
+                    doKeys(keyStateEnum.S);
+                }
+                else if (kh.IsKeyPressed(Key.W))
+                {
+                    doKeys(keyStateEnum.W);
+                }
+            }
+            else
+            {
+                doKeys(keyStateEnum.empty);
+            }
+            // The fire group also raises one state every tick, and asd when idle. When several
+            // keys are held, J wins over K, and K wins over L.
+            if (kh.IsKeyPressed(Key.J) || kh.IsKeyPressed(Key.K) || kh.IsKeyPressed(Key.L))
+            {
+                if (kh.IsKeyPressed(Key.J))
+                {
+                    doKeys(keyStateEnum.R);
+                }
+                else if (kh.IsKeyPressed(Key.K))
+                {
+                    doKeys(keyStateEnum.x);
+                }
+                else if (kh.IsKeyPressed(Key.L))
+                {
+                    doKeys(keyStateEnum.X);
+                }
+            }
+            else
+            {
+                doKeys(keyStateEnum.asd);
+            }
+        }
+        /// <summary>
+        /// The last state seen per group starts at the idle values empty and asd, so the idle state
+        /// counts as a repeat until a key is pressed.
+        /// </summary>
+        internal keyStateEnum keyG1 = keyStateEnum.empty;
+        internal keyStateEnum keyG2 = keyStateEnum.asd;
+        internal void setG1(keyStateEnum key)
+        {
+            keyG1 = key;
+        }
+        internal void setG2(keyStateEnum key)
+        {
+            keyG2 = key;
+        }
+        internal bool isKeyRepeat1(keyStateEnum key)
+        {
+            if (keyG1 == key)
+            {
+                return true;
+            }
+            return false;
+        }
+        internal bool isKeyRepeat2(keyStateEnum key)
+        {
+            if (keyG2 == key)
+            {
+                return true;
+            }
+            return false;
+        }
+        /// <summary>
+        /// keyDogs stays null until a handler is added to keyEvent, so one must be registered
+        /// before the timer ticks.
+        /// </summary>
+        private void doKeys(keyStateEnum state)
+        {
+            this.keyDogs(state);
+        }
+    }
+}
