@@ -62,18 +62,18 @@ namespace DYComServer游戏服务端
             {
                 mainLoop.Stop();
                 beginCount = 0;
-                server.SendToAll<myClient>(clients,DYWriter.GetDYBytes((int)op.Begin));
+                server.SendToAll<myClient>(clients,DYWriter.GetDYBytes((int)op.start));
                 emLoop.Start();
                 emFLoop.Start();
             }
             else if (beginCount < 4) {
-                server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.Ready),DYWriter.GetDYBytes(beginCount)));
+                server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.counting),DYWriter.GetDYBytes(beginCount)));
             }
         }
 
         void emFLoop_Elapsed(object sender, ElapsedEventArgs e)
         {
-            server.SendToAll<myClient>(clients,DYWriter.Merge(DYWriter.GetDYBytes((int)op.EnemyAttack),DYWriter.GetDYBytes(5)));
+            server.SendToAll<myClient>(clients,DYWriter.Merge(DYWriter.GetDYBytes((int)op.addBoom),DYWriter.GetDYBytes(5)));
         
         }
         int emCount = 20, emCout = 0;
@@ -94,17 +94,17 @@ namespace DYComServer游戏服务端
                     emData m = new emData();
                     m.emId = em.enemyId;
                     m.emSkin = em.enemySkin;
-                    if (em.enemySkin == emSkin.enemy_one) {
+                    if (em.enemySkin == emSkin.smart) {
                         m.hp = 10;
                     }
-                    else if (em.enemySkin == emSkin.enemy_two) {
+                    else if (em.enemySkin == emSkin.big) {
                         m.hp = 20;
                     }
                     else {
                         m.hp = 30;
                     }
                     enemys.Add(m);
-                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.PushEnemy), DYWriter.GetDYBytes(em.enemyId, Encoding.UTF8), DYWriter.GetDYBytes((int)em.enemySkin), DYWriter.GetDYBytes(em.bx), DYWriter.GetDYBytes(em.by),DYWriter.GetDYBytes(m.hp)));
+                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.addEm), DYWriter.GetDYBytes(em.enemyId, Encoding.UTF8), DYWriter.GetDYBytes((int)em.enemySkin), DYWriter.GetDYBytes(em.bx), DYWriter.GetDYBytes(em.by),DYWriter.GetDYBytes(m.hp)));
                     emFLoop.Start();
                 }
                 else if (emCout == emCount)
@@ -116,7 +116,7 @@ namespace DYComServer游戏服务端
                     em.enemySkin = emSkin.boss;
                     emData m = new emData() { emId = em.enemyId, emSkin = em.enemySkin, hp = 200 };
                     enemys.Add(m);
-                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.PushEnemy), DYWriter.GetDYBytes(em.enemyId, Encoding.UTF8), DYWriter.GetDYBytes((int)em.enemySkin), DYWriter.GetDYBytes(em.bx), DYWriter.GetDYBytes(em.by), DYWriter.GetDYBytes(m.hp)));
+                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.addEm), DYWriter.GetDYBytes(em.enemyId, Encoding.UTF8), DYWriter.GetDYBytes((int)em.enemySkin), DYWriter.GetDYBytes(em.bx), DYWriter.GetDYBytes(em.by), DYWriter.GetDYBytes(m.hp)));
                     ThreadPool.QueueUserWorkItem((obj) =>
                         {
                             Thread.Sleep(1000 * 60 * 10);
@@ -131,7 +131,7 @@ namespace DYComServer游戏服务端
                                 }
                                 this.running = false;
                                 reSetGameData();
-                                server.SendToAll<myClient>(clients, DYWriter.GetDYBytes((int)op.GameFail));
+                                server.SendToAll<myClient>(clients, DYWriter.GetDYBytes((int)op.end));
                             }
                         });
                 }
@@ -167,11 +167,11 @@ namespace DYComServer游戏服务端
             if (rd.ReadInt32(out type))
             {
                 op op = (op)type;
-                if (op == op.RegisterHandler)
+                if (op == op.login)
                 {
                     this.userLogin(user);     
                 }
-                else if (op == op.EnemyHit)
+                else if (op == op.subEm)
                 {
                     string emid; int bx, by, hp;
                     if (rd.ReadString(out emid, Encoding.UTF8) && rd.ReadInt32(out hp) && rd.ReadInt32(out bx) && rd.ReadInt32(out by))
@@ -185,7 +185,7 @@ namespace DYComServer游戏服务端
                             {
                                 if (!em.emSkin.Equals(emSkin.boss))//普通敌机
                                 {
-                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.EnemyDie), DYWriter.GetDYBytes(emid, Encoding.UTF8)));
+                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.delEm), DYWriter.GetDYBytes(emid, Encoding.UTF8)));
                                     enemys.Remove(em);//移除敌机数据
                                     award aw = new award();
                                     aw.awardId = Guid.NewGuid().ToString().Substring(0, 5);
@@ -193,14 +193,14 @@ namespace DYComServer游戏服务端
                                     aw.x = bx;
                                     aw.y = by;
                                     awards.Add(aw);
-                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.AwardMsg), DYWriter.GetDYBytes(aw.awardId, Encoding.UTF8), DYWriter.GetDYBytes((int)aw.skin), DYWriter.GetDYBytes((int)aw.x), DYWriter.GetDYBytes((int)aw.y)));
+                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.addWar), DYWriter.GetDYBytes(aw.awardId, Encoding.UTF8), DYWriter.GetDYBytes((int)aw.skin), DYWriter.GetDYBytes((int)aw.x), DYWriter.GetDYBytes((int)aw.y)));
 
                                 }
                                 else//boss死亡，胜利
                                 {
                                     reSetGameData();
                                   
-                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.EnemyDie), DYWriter.GetDYBytes(emid, Encoding.UTF8)));
+                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.delEm), DYWriter.GetDYBytes(emid, Encoding.UTF8)));
                                     enemys.Remove(em);//移除敌机数据
                                     award aw = new award();
                                     aw.awardId = Guid.NewGuid().ToString().Substring(0, 5);
@@ -208,8 +208,8 @@ namespace DYComServer游戏服务端
                                     aw.x = bx;
                                     aw.y = by;
                                     awards.Add(aw);
-                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.AwardMsg), DYWriter.GetDYBytes(aw.awardId, Encoding.UTF8), DYWriter.GetDYBytes((int)aw.skin), DYWriter.GetDYBytes((int)aw.x), DYWriter.GetDYBytes((int)aw.y)));
-                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.GameVictory)));//游戏胜利
+                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.addWar), DYWriter.GetDYBytes(aw.awardId, Encoding.UTF8), DYWriter.GetDYBytes((int)aw.skin), DYWriter.GetDYBytes((int)aw.x), DYWriter.GetDYBytes((int)aw.y)));
+                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.endCounting)));//游戏胜利
                                     ThreadPool.QueueUserWorkItem((obj) =>
                                     {
                                         Thread.Sleep(10*1000);         
@@ -221,7 +221,7 @@ namespace DYComServer游戏服务端
                                             c.ready = false;
                                         }
                                         this.running = false;
-                                        server.SendToAll<myClient>(clients,DYWriter.GetDYBytes((int)op.GameFail));
+                                        server.SendToAll<myClient>(clients,DYWriter.GetDYBytes((int)op.end));
                                     });
                                 }
                             }
@@ -229,24 +229,24 @@ namespace DYComServer游戏服务端
                             {
                                 if (em.emSkin.Equals(emSkin.boss))
                                 {
-                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.BossHp), DYWriter.GetDYBytes(em.hp)));
+                                    server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.subEmHp), DYWriter.GetDYBytes(em.hp)));
                                 }
                             }
                         }
                     }
                 }
-                else if (op == op.AwardGet)
+                else if (op == op.colWar)
                 {
                     string offer; int hp; string awardId;
                     if (rd.ReadString(out offer, Encoding.UTF8) && rd.ReadInt32(out hp) && rd.ReadString(out awardId, Encoding.UTF8))
                     {
                         if (awards.Where(w => w.awardId.Equals(awardId)).Count() > 0) {
                             awards.Remove(awards.Where(d => d.awardId.Equals(awardId)).First());
-                            server.SendToAll<myClient>(clients,DYWriter.Merge(DYWriter.GetDYBytes((int)op.AwardMsgRemove),DYWriter.GetDYBytes(awardId,Encoding.UTF8),DYWriter.GetDYBytes(offer,Encoding.UTF8),DYWriter.GetDYBytes(hp)));
+                            server.SendToAll<myClient>(clients,DYWriter.Merge(DYWriter.GetDYBytes((int)op.delWar),DYWriter.GetDYBytes(awardId,Encoding.UTF8),DYWriter.GetDYBytes(offer,Encoding.UTF8),DYWriter.GetDYBytes(hp)));
                         }
                     }
                 }
-                else if (op == op.TryBegin)//尝试开始游戏
+                else if (op == op.ready)//尝试开始游戏
                 {
                     string userid; bool ready;
                     if (rd.ReadString(out userid, Encoding.UTF8) && rd.ReadBool(out ready))
@@ -259,7 +259,7 @@ namespace DYComServer游戏服务端
                         }
                     }
                 }
-                else if (op == op.SelfReady)//单人准备好了
+                else if (op == op.canBegin)//单人准备好了
                 {
                     string userId;
                     if (rd.ReadString(out userId, Encoding.UTF8))
@@ -268,18 +268,18 @@ namespace DYComServer游戏服务端
                         {
                             myClient c = clients.Where(t => t.userId.Equals(userId)).First();
                             c.canBegin = true;
-                            server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.NotifyRemoteReady),DYWriter.GetDYBytes(c.offer)));//告诉对方自己已准备
+                            server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.userCanBegin),DYWriter.GetDYBytes(c.offer)));//告诉对方自己已准备
                             if (clients.Where(t => t.canBegin.Equals(false)).Count() == 0)//都已经准备好了
                             {
                                 mainLoop.Start();
                             }
                         }
                     }
-                }else if(op == op.UserBegin){
+                }else if(op == op.begin){
                     this.running = true;
                     server.SendToAll<myClient>(clients,data);
                 }
-                else if (op == op.BgChange)
+                else if (op == op.mapChange)
                 {
                     int bgType;
                     if (rd.ReadInt32(out bgType))
@@ -288,7 +288,7 @@ namespace DYComServer游戏服务端
                         server.SendToAll<myClient>(clients, data);
                     }
                 }
-                else if (op == op.ExitGame){
+                else if (op == op.userExit){
                     string userId;
                     if (rd.ReadString(out userId, Encoding.UTF8))
                     {
@@ -342,18 +342,18 @@ namespace DYComServer游戏服务端
             }
             user.ready = false;
             user.canBegin = false;
-            server.SendWithOut<myClient>(clients,user,DYWriter.Merge(DYWriter.GetDYBytes((int)op.FLCreateUser),DYWriter.GetDYBytes(user.userId,Encoding.UTF8),DYWriter.GetDYBytes(user.Skin),DYWriter.GetDYBytes(user.offer)));
+            server.SendWithOut<myClient>(clients,user,DYWriter.Merge(DYWriter.GetDYBytes((int)op.newUser),DYWriter.GetDYBytes(user.userId,Encoding.UTF8),DYWriter.GetDYBytes(user.Skin),DYWriter.GetDYBytes(user.offer)));
             foreach(myClient c in clients){
                 if(c.userId!=user.userId)
                 {
-                    server.SendToSingle<myClient>(user,DYWriter.Merge(DYWriter.GetDYBytes((int)op.FLRegisterUser),DYWriter.GetDYBytes(c.userId,Encoding.UTF8),DYWriter.GetDYBytes(c.Skin),DYWriter.GetDYBytes(c.offer),DYWriter.GetDYBytes(c.ready)));
+                    server.SendToSingle<myClient>(user,DYWriter.Merge(DYWriter.GetDYBytes((int)op.addOldUser),DYWriter.GetDYBytes(c.userId,Encoding.UTF8),DYWriter.GetDYBytes(c.Skin),DYWriter.GetDYBytes(c.offer),DYWriter.GetDYBytes(c.ready)));
                 }else{
-                    server.SendToSingle<myClient>(user,DYWriter.Merge(DYWriter.GetDYBytes((int)op.LoginSuccess),DYWriter.GetDYBytes(c.userId,Encoding.UTF8),DYWriter.GetDYBytes(c.Skin),DYWriter.GetDYBytes(c.offer),DYWriter.GetDYBytes(currentMapId)));
+                    server.SendToSingle<myClient>(user,DYWriter.Merge(DYWriter.GetDYBytes((int)op.addSelf),DYWriter.GetDYBytes(c.userId,Encoding.UTF8),DYWriter.GetDYBytes(c.Skin),DYWriter.GetDYBytes(c.offer),DYWriter.GetDYBytes(currentMapId)));
                 }
             }
             }
             else {
-                server.SendToSingle<myClient>(user, DYWriter.GetDYBytes((int)op.GameRunning));
+                server.SendToSingle<myClient>(user, DYWriter.GetDYBytes((int)op.running));
             }
         }
 
@@ -370,7 +370,7 @@ namespace DYComServer游戏服务端
         void delUser(myClient info) {
             if (info != null)
             {
-                server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.RemoveUser),DYWriter.GetDYBytes(info.userId,Encoding.UTF8)));
+                server.SendToAll<myClient>(clients, DYWriter.Merge(DYWriter.GetDYBytes((int)op.userExit),DYWriter.GetDYBytes(info.userId,Encoding.UTF8)));
                 clients.Remove(info);
                 //重新分配显示的身份
                 if (info.offer == 0)
@@ -379,7 +379,7 @@ namespace DYComServer游戏服务端
                     {
                         myClient m = clients.First();
                         m.offer = 0;
-                        server.SendToAll<myClient>(clients,DYWriter.Merge(DYWriter.GetDYBytes((int)op.NotifyUserChange),DYWriter.GetDYBytes(m.userId,Encoding.UTF8),DYWriter.GetDYBytes(m.ready)));
+                        server.SendToAll<myClient>(clients,DYWriter.Merge(DYWriter.GetDYBytes((int)op.mainUserExit),DYWriter.GetDYBytes(m.userId,Encoding.UTF8),DYWriter.GetDYBytes(m.ready)));
                     }
                 }
                 if (clients.Count < 1)
