@@ -17,18 +17,18 @@ namespace gamekz
         /// </summary>
         /// <param name="es"></param>
         /// <returns></returns>
-        public static string getEmFirePath(gamekz.dataCon.emSkin es)
+        public static string getEmFirePath(dataCon.emSkin es)
         {
             // Any skin other than the three named ones falls back to 5.png.
-            if (es == gamekz.dataCon.emSkin.野兽)
+            if (es == dataCon.emSkin.smart)
             {
                 return "images/boom/2.png";
             }
-            else if (es == gamekz.dataCon.emSkin.未知1)
+            else if (es == dataCon.emSkin.big)
             {
                 return "images/boom/3.png";
             }
-            else if (es == gamekz.dataCon.emSkin.未知2)
+            else if (es == dataCon.emSkin.biger)
             {
                 return "images/boom/4.png";
             }
@@ -37,10 +37,10 @@ namespace gamekz
                 return "images/boom/5.png";
             }
         }
-        public static string getAwardPath(gamekz.dataCon.awardSkin aws)
+        public static string getAwardPath(dataCon.awardSkin aws)
         {
             // Only 加血 has its own image; every other prize type uses 2.png.
-            if (aws == gamekz.dataCon.awardSkin.加血)
+            if (aws == dataCon.awardSkin.hp)
             {
                 return "images/add/1.png";
             }

@@ -90,12 +90,12 @@ namespace gamekz
         /// </summary>
         internal MediaElement sound = new MediaElement { IsHitTestVisible = false, Visibility = Visibility.Collapsed, AutoPlay = true };
 
-        public BitmapImage GetImage(string uri)
+        public static BitmapImage GetImage(string uri)
         {
             return new BitmapImage(new Uri(uri, UriKind.Relative))
             { CreateOptions = BitmapCreateOptions.None };
         }
-        public BitmapImage GetImageFromStream(StreamResourceInfo stream)
+        public static BitmapImage GetImageFromStream(StreamResourceInfo stream)
         {
             BitmapImage b = new BitmapImage();
             b.CreateOptions = BitmapCreateOptions.None;

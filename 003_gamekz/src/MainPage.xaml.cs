@@ -45,7 +45,7 @@ namespace gamekz
             mapDisplays.Add(2, "images/map/2.png");
             mapDisplays.Add(3, "images/map/3.png");
 
-            img_map.Source = other.GetImage(mapDisplays[1]);
+            img_map.Source = GameBase.GetImage(mapDisplays[1]);
             // Tag holds the current map id. The arrows, the begin button and mapChange all read or
             // write it.
             img_map.Tag = 1;
@@ -146,11 +146,11 @@ namespace gamekz
             if (tag < mapDisplays.Keys.Max())
             {
                 img_map.Tag = tag + 1;
-                img_map.Source = other.GetImage(mapDisplays[tag + 1]);
+                img_map.Source = GameBase.GetImage(mapDisplays[tag + 1]);
                 // The local choice is sent on so other clients can follow. mapChange, by contrast,
                 // only updates the display and sends nothing.
                 gw.gameScene.nmg.sendToServer(DYWriter.Merge
-                    (DYWriter.GetDYBytes((int)readerEnum.mapChange), DYWriter.GetDYBytes(tag + 1)));
+                    (DYWriter.GetDYBytes((int)op.mapChange), DYWriter.GetDYBytes(tag + 1)));
             }
         }
 
@@ -160,16 +160,16 @@ namespace gamekz
             if (tag > 1)
             {
                 img_map.Tag = tag - 1;
-                img_map.Source = other.GetImage(mapDisplays[tag - 1]);
+                img_map.Source = GameBase.GetImage(mapDisplays[tag - 1]);
                 gw.gameScene.nmg.sendToServer(DYWriter.Merge
-                    (DYWriter.GetDYBytes((int)readerEnum.mapChange), DYWriter.GetDYBytes(tag - 1)));
+                    (DYWriter.GetDYBytes((int)op.mapChange), DYWriter.GetDYBytes(tag - 1)));
             }
         }
 
         private void bt_Begin_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             Image img = (Image)sender;
-            img.Source = other.GetImage("images/ui/begin1.png");
+            img.Source = GameBase.GetImage("images/ui/begin1.png");
             // After starting, the host can no longer change the map or un-ready. The chosen map id
             // goes to the server with the begin request.
             bt_nview.IsHitTestVisible = bt_pview.IsHitTestVisible = false;
@@ -177,20 +177,20 @@ namespace gamekz
             spc1.bt_spReady.IsHitTestVisible = false;
 
             gw.gameScene.nmg.sendToServer(DYWriter.Merge
-                (DYWriter.GetDYBytes((int)readerEnum.BeginGame), 
+                (DYWriter.GetDYBytes((int)op.begin), 
                 DYWriter.GetDYBytes(int.Parse(img_map.Tag.ToString()))));
         }
 
         private void bt_Begin_MouseLeave(object sender, MouseEventArgs e)
         {
             Image img = (Image)sender;
-            img.Source = other.GetImage("images/ui/begin1.png");
+            img.Source = GameBase.GetImage("images/ui/begin1.png");
         }
 
         private void bt_Begin_MouseEnter(object sender, MouseEventArgs e)
         {
             Image img = (Image)sender;
-            img.Source = other.GetImage("images/ui/begin2.png");
+            img.Source = GameBase.GetImage("images/ui/begin2.png");
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace gamekz
             {
                 spContainer sp = ele as spContainer;
                 sp.bt_spReady.Tag = null;                
-                sp.bt_spReady.Source = other.GetImage("/gamekz;component/images/ui/ready1.png");
+                sp.bt_spReady.Source = GameBase.GetImage("/gamekz;component/images/ui/ready1.png");
                 
             }
 
@@ -280,7 +280,7 @@ namespace gamekz
         internal void mapChange(int id)
         {
             img_map.Tag = id;
-            img_map.Source = other.GetImage(mapDisplays[id]);
+            img_map.Source = GameBase.GetImage(mapDisplays[id]);
         }
 
         internal void gw_initFinish()
@@ -305,11 +305,11 @@ namespace gamekz
             {
                 // Movement keys are handled even outside play, so the ship can be steered in the
                 // lobby. Weapons below require running and a live ship.
-                if (state == keyStateEnum.Up || state == keyStateEnum.Down 
-                    || state == keyStateEnum.Left || state == keyStateEnum.Right
-                    || state == keyStateEnum.LeftUp || state == keyStateEnum.LeftDown
-                    || state == keyStateEnum.RightUp || state == keyStateEnum.RightDown
-                    || state == keyStateEnum.nonSpeed)
+                if (state == keyStateEnum.up || state == keyStateEnum.down 
+                    || state == keyStateEnum.left || state == keyStateEnum.right
+                    || state == keyStateEnum.leftUp || state == keyStateEnum.leftDown
+                    || state == keyStateEnum.rightUp || state == keyStateEnum.rightDown
+                    || state == keyStateEnum.stop)
                 {
                     // Repeated movement events are ignored, so keyState changes only when the
                     // direction actually changes.
@@ -323,15 +323,15 @@ namespace gamekz
                 {
                     if (gw.gameScene.myBody.live)
                     {
-                        if (state == keyStateEnum.F || state == keyStateEnum.Q || state == keyStateEnum.E)
+                        if (state == keyStateEnum.fire || state == keyStateEnum.boom || state == keyStateEnum.tab)
                         {
                             if (!km.isKeyRepeat2(state))
                             {
                                 km.setG2(state);
-                                if (state == keyStateEnum.F)
+                                if (state == keyStateEnum.fire)
                                 {
                                     bullet b = new bullet("images/boom/1.png", 60, Scene.Looper,
-                                        presonSkin.xiao, 1);
+                                        presonSkin.spFire, 1);
                                     b.IsCurrentFire = true;
                                     b.Id = Guid.NewGuid().ToString().Substring(0, 5);
                                     // A normal shot leaves from the ship's right edge, 15 pixels
@@ -339,16 +339,16 @@ namespace gamekz
                                     // above.
                                     b.X = gw.gameScene.myBody.X + gw.gameScene.myBody.body.ActualWidth;
                                     b.Y = gw.gameScene.myBody.Y + gw.gameScene.myBody.body.ActualHeight / 2 + 15;
-                                    b.keyState = keyStateEnum.Right;
+                                    b.keyState = keyStateEnum.right;
                                     gw.gameScene.AddSpFire(b);
 
                                     gw.gameScene.nmg.sendToServer(DYWriter.Merge
-                                        (DYWriter.GetDYBytes((int)readerEnum.sendOneBullet),
+                                        (DYWriter.GetDYBytes((int)op.fire),
                                         DYWriter.GetDYBytes(gw.gameScene.myId, Encoding.UTF8),
                                         DYWriter.GetDYBytes(b.Id, Encoding.UTF8), DYWriter.GetDYBytes(b.speed),
                                         DYWriter.GetDYBytes((int)b.X), DYWriter.GetDYBytes((int)b.Y)));
                                 }
-                                else if (state == keyStateEnum.Q)
+                                else if (state == keyStateEnum.boom)
                                 {
                                     // The Q attack costs 50 energy. With less than 50, the press
                                     // does nothing and sends nothing.
@@ -365,34 +365,34 @@ namespace gamekz
                                         for (int i = 0; i < be.effs.Count; i++)
                                         {
                                             bullet b = new bullet("images/boom/mo.png", 10, Scene.Looper,
-                                       presonSkin.xiao, 10);
+                                       presonSkin.spFire, 10);
                                             b.IsCurrentFire = true;
                                             b.Id = be.effs[i];
                                             b.X = be.x[i];
                                             // The bullet starts just above the top edge so it
                                             // slides into view while moving down.
                                             b.Y = -b.ActualHeight + 1;
-                                            b.keyState = keyStateEnum.Down;
+                                            b.keyState = keyStateEnum.down;
                                             gw.gameScene.AddSpFire(b);
                                         }
 
                                         gw.gameScene.nmg.sendToServer(DYWriter.Merge
-                                        (DYWriter.GetDYBytes((int)readerEnum.sendToy2),
+                                        (DYWriter.GetDYBytes((int)op.boomEff),
                                         DYWriter.GetDYBytes(gw.gameScene.myId, Encoding.UTF8),
                                         DYWriter.GetDYBytes((int)be.subMp)));
                                     }
                                 }
                             }
                         }
-                        if (state == keyStateEnum.F)
+                        if (state == keyStateEnum.fire)
                         {
                             // Every F event charges power, including repeats that the check above
                             // filters out. Starting from 0, the values run 2, 4, … 100 and are
                             // reported at 20, 40, 60, 80 and 100. At 100 the next press resets
-                            // power to 1.
+                            // power to 0.
                             if (gw.gameScene.myBody.TotalPp == 100)
                             {
-                                gw.gameScene.myBody.TotalPp = 1;
+                                gw.gameScene.myBody.TotalPp = 0;
                             }
                             else
                             {
@@ -403,13 +403,13 @@ namespace gamekz
                                 if (pp % 20 == 0)
                                 {
                                     gw.gameScene.nmg.sendToServer(DYWriter.Merge
-                                        (DYWriter.GetDYBytes((int)readerEnum.Pp),
+                                        (DYWriter.GetDYBytes((int)op.spUdPp),
                                         DYWriter.GetDYBytes(gw.gameScene.myId, Encoding.UTF8),
                                         DYWriter.GetDYBytes((int)pp)));
                                 }
                             }
                         }
-                        if (state == keyStateEnum.E)
+                        if (state == keyStateEnum.tab)
                         {
                             // E fires the special shot only at 80 power or more. Pressing E below
                             // that still clears the charge to 0.
@@ -418,16 +418,16 @@ namespace gamekz
                                 gw.gameScene.myBody.TotalPp = 0;
 
                             bullet b = new bullet("images/boom/has.png", 20, Scene.Looper,
-                                        presonSkin.xiao, 10);
+                                        presonSkin.spFire, 10);
                                 b.IsCurrentFire = true;
                                 b.Id = Guid.NewGuid().ToString().Substring(0, 5);
                                 b.X = gw.gameScene.myBody.X + gw.gameScene.myBody.body.ActualWidth;
                                 b.Y = gw.gameScene.myBody.Y + gw.gameScene.myBody.body.ActualHeight / 2 - 15;
-                                b.keyState = keyStateEnum.Right;
+                                b.keyState = keyStateEnum.right;
                                 gw.gameScene.AddSpFire(b);
 
                                 gw.gameScene.nmg.sendToServer(DYWriter.Merge
-                                    (DYWriter.GetDYBytes((int)readerEnum.sendAddSpeFire),
+                                    (DYWriter.GetDYBytes((int)op.boomHas),
                                     DYWriter.GetDYBytes(gw.gameScene.myId, Encoding.UTF8),
                                     DYWriter.GetDYBytes(b.Id, Encoding.UTF8), DYWriter.GetDYBytes(b.speed),
                                     DYWriter.GetDYBytes((int)b.X), DYWriter.GetDYBytes((int)b.Y)));
@@ -459,7 +459,7 @@ namespace gamekz
                         if (mp % 10 == 0)
                         {
                             gw.gameScene.nmg.sendToServer(DYWriter.Merge
-                                (DYWriter.GetDYBytes((int)readerEnum.Mp),
+                                (DYWriter.GetDYBytes((int)op.spUdMp),
                                 DYWriter.GetDYBytes(gw.gameScene.myId, Encoding.UTF8),
                                 DYWriter.GetDYBytes((int)mp)));
                         }

@@ -105,7 +105,7 @@ namespace gamekz
             {
                 if (page.bt_Begin.Visibility == Visibility.Visible)
                 {
-                    page.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.T), DYWriter.GetDYBytes(myId, Encoding.UTF8)));
+                    page.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.tuser), DYWriter.GetDYBytes(myId, Encoding.UTF8)));
                 }
             }
 
@@ -135,7 +135,7 @@ namespace gamekz
                 switch ((dataCon.op)op)
                 {
                     #region 别人进入游戏
-                    case dataCon.op.OtherEnter:
+                    case dataCon.op.newUser:
                         string userId;
                         int skinId;
                         int offer;
@@ -153,7 +153,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 已经在游戏里的人
-                    case dataCon.op.OtherEnterOther:
+                    case dataCon.op.addOldUser:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) &&
                            dyReader.ReadInt32(out skinId) &&
                            dyReader.ReadInt32(out offer)&&
@@ -177,7 +177,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 进入游戏成功
-                    case dataCon.op.EnterOk:
+                    case dataCon.op.addSelf:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) &&
                             dyReader.ReadInt32(out skinId) &&
                             dyReader.ReadInt32(out offer) &&
@@ -202,7 +202,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 别人退出游戏了
-                    case dataCon.op.OtherQuit:
+                    case dataCon.op.userExit:
                         if (dyReader.ReadString(out userId, Encoding.UTF8))
                         {
                             page = (MainPage)(Application.Current.RootVisual as MainPage);
@@ -227,7 +227,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 被T使用
-                    case dataCon.op.T:
+                    case dataCon.op.tuser:
 
                         if (dyReader.ReadString(out userId, Encoding.UTF8))
                         {
@@ -257,7 +257,7 @@ namespace gamekz
                     #endregion
                     #region 准备时被T
                     // This message carries no payload. The client disconnects and shows a dialog.
-                    case dataCon.op.TReady:
+                    case dataCon.op.running:
                         page = (MainPage)(Application.Current.RootVisual as MainPage);
                         page.gw.gameScene.nmg.disConnet();
                         ChildWindow1 c2 = new ChildWindow1();
@@ -266,7 +266,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 准备消息
-                    case dataCon.op.Ready:
+                    case dataCon.op.mainUserExit:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) && dyReader.ReadBool(out Ready))
                         {
                             page = (MainPage)(Application.Current.RootVisual as MainPage);
@@ -286,7 +286,7 @@ namespace gamekz
                                     {
                                         var r = page.spc1.bt_spReady as Image;
                                         r.Tag = "ready";
-                                        r.Source = other.GetImage("/gamekz;component/images/ui/canel1.png");
+                                        r.Source = GameBase.GetImage("/gamekz;component/images/ui/canel1.png");
                                         page.checkBegin();
                                     }
                                     // Kick buttons are re-shown for every sprite in sps.
@@ -311,7 +311,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 地图改变了
-                    case dataCon.op.Map_change:
+                    case dataCon.op.mapChange:
                         if (dyReader.ReadInt32(out mapId))
                         {
                             page = (MainPage)(Application.Current.RootVisual as MainPage);
@@ -321,7 +321,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 准备状态改变
-                    case dataCon.op.sp_ready:
+                    case dataCon.op.ready:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) && dyReader.ReadBool(out Ready))
                         {
                             page = (MainPage)(Application.Current.RootVisual as MainPage);
@@ -339,7 +339,7 @@ namespace gamekz
                     #region boss进入
                     // The same id is passed as both arguments to loadMap. Afterwards the own
                     // slot's button is turned off.
-                    case dataCon.op.Boss_entre:
+                    case dataCon.op.begin:
 
                         if (dyReader.ReadInt32(out mapId))
                         {
@@ -352,7 +352,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 准备完成
-                    case dataCon.op.readied:
+                    case dataCon.op.userCanBegin:
                         if (dyReader.ReadInt32(out offer))
                         {
                             page = (MainPage)(Application.Current.RootVisual as MainPage);
@@ -367,36 +367,36 @@ namespace gamekz
                         break;
                     #endregion
                     #region 计数器显示
-                    case dataCon.op.Counter:
+                    case dataCon.op.counting:
                         if (dyReader.ReadInt32(out innerOP))
                         {
                             page = (MainPage)(Application.Current.RootVisual as MainPage);
                             // The counter image is chosen by number, for example 3 becomes
                             // images/ui/3.png.
-                            page.img_count.Source = other.GetImage("images/ui/" + innerOP.ToString() + ".png");
+                            page.img_count.Source = GameBase.GetImage("images/ui/" + innerOP.ToString() + ".png");
                         }
                         break;
                     #endregion
                     #region 游戏开始
-                    case dataCon.op.just_go:
+                    case dataCon.op.start:
                         page = (MainPage)(Application.Current.RootVisual as MainPage);
                         page.gw_initFinish();
                         break;
                     #endregion
                     #region 倒计时开始
-                    case dataCon.op.counting:
+                    case dataCon.op.endCounting:
                         page = (MainPage)(Application.Current.RootVisual as MainPage);
                         page.showCounter("counting");
                         break;
                     #endregion
                     #region 重启下载地图
-                    case dataCon.op.Re_start:
+                    case dataCon.op.end:
                         page = (MainPage)(Application.Current.RootVisual as MainPage);
                         page.ReStart();
                         break;
                     #endregion
                     #region 精灵移动
-                    case dataCon.op.sp_move:
+                    case dataCon.op.move:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) &&
                             dyReader.ReadInt32(out innerOP) &&
                             dyReader.ReadInt32(out innerOP1))
@@ -412,7 +412,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 剩余EM攻击暴破
-                    case dataCon.op.last_em_burst:
+                    case dataCon.op.addBoom:
                         if (dyReader.ReadInt32(out innerOP))
                         {
                             foreach (KeyValuePair<string, bullet> v in ems)
@@ -431,7 +431,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region Em进入
-                    case dataCon.op.em_entre:
+                    case dataCon.op.addEm:
                         if (dyReader.ReadString(out trueEmId, Encoding.UTF8) &&
                             dyReader.ReadInt32(out innerOP) &&
                             dyReader.ReadInt32(out offerX) &&
@@ -442,7 +442,7 @@ namespace gamekz
                             dataCon.emSkin es = (dataCon.emSkin)innerOP;
                                // Em3 takes a separate path. The screen flashes red twice, and only
                                // after that is the enemy added and the boss HP bar shown.
-                               if (es != dataCon.emSkin.Em3)
+                               if (es != dataCon.emSkin.boss)
                             {
                             // The start point is (-120, offerY), but X is then overwritten with
                             // offerX.
@@ -501,14 +501,14 @@ namespace gamekz
                                         sf.X = offerX;
                                         sf.Y = offerY;
                                         sf.Id = trueEmId;
-                                        sf.keyState = dataCon.keyStateEnum.None;
+                                        sf.keyState = dataCon.keyStateEnum.down;
                                         AddEnemy(sf);
 
                                         MainPage p = (MainPage)(Application.Current.RootVisual as MainPage);
                                             p.bossICon.Visibility = Visibility.Visible;
                                             // innerOP is the emSkin value and is used directly as
                                             // the index into cacheRes.ems.
-                                            p.bossICon.img_icon.Source = other.GetImageFromStream(cacheRes.ems[innerOP]);
+                                            p.bossICon.img_icon.Source = GameBase.GetImageFromStream(cacheRes.ems[innerOP]);
                                             // The boss HP bar is scaled to the hpNumber sent with
                                             // the boss.
                                             p.bossICon.maxhp = hpNumber;
@@ -521,7 +521,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region boom血量发生变化
-                    case dataCon.op.boom_hp_change:
+                    case dataCon.op.subEmHp:
                         if (dyReader.ReadInt32(out innerOP))
                         {
                             page = (MainPage)(Application.Current.RootVisual as MainPage);
@@ -530,7 +530,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region boom攻击被摧毁
-                    case dataCon.op.boom_fire_dispose:
+                    case dataCon.op.spBoomEmf:
                         if (dyReader.ReadString(out trueEmId, Encoding.UTF8))
                         {
                             DisposeEmFire(trueEmId);
@@ -538,7 +538,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region boom被摧毁
-                    case dataCon.op.boom_dispose:
+                    case dataCon.op.delEm:
                         if (dyReader.ReadString(out trueEmId, Encoding.UTF8))
                         {
                             var t=getEmPoint(trueEmId);
@@ -564,7 +564,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 地图奖励出现
-                    case dataCon.op.send_place_award:
+                    case dataCon.op.addWar:
                         if (dyReader.ReadString(out trueEmId, Encoding.UTF8)&&
                             dyReader.ReadInt32(out innerOP) &&
                             dyReader.ReadInt32(out offerX) &&
@@ -579,13 +579,13 @@ namespace gamekz
                             bt.X = offerX + 5;
                             bt.Y = offerY + 5;
                             bt.award =skin;
-                            bt.keyState = dataCon.keyStateEnum.Large;
+                            bt.keyState = dataCon.keyStateEnum.stop;
                             addAward(bt);
                         }
                         break;
                     #endregion
                     #region 吃到奖励
-                    case dataCon.op.eat_award:
+                    case dataCon.op.delWar:
                         if (dyReader.ReadString(out trueEmId, Encoding.UTF8) &&
                             dyReader.ReadString(out eaterId, Encoding.UTF8) &&
                             dyReader.ReadInt32(out innerOP))
@@ -608,26 +608,26 @@ namespace gamekz
                         break;
                     #endregion
                     #region 主角攻击
-                    case dataCon.op.sp_speak_fire:
+                    case dataCon.op.fire:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) &&
                             dyReader.ReadString(out toId, Encoding.UTF8) &&
                             dyReader.ReadInt32(out innerOP1) && dyReader.ReadInt32(out offerX) && dyReader.ReadInt32(out offerY))
                         {
                             //后添加到SpFire队列
-                            bullet sf = new bullet("images/boom/1.png", innerOP1, Looper, dataCon.presonSkin.NULL, 1);
+                            bullet sf = new bullet("images/boom/1.png", innerOP1, Looper, dataCon.presonSkin.spFire, 1);
                             // A shot received from the server is not reported as a hit by this
                             // client.
                             sf.IsCurrentFire = false;
                             sf.Id = toId;
                             sf.X = offerX+5;
                             sf.Y = offerY;
-                            sf.keyState = dataCon.keyStateEnum.Normal;
+                            sf.keyState = dataCon.keyStateEnum.right;
                             AddSpFire(sf);
                         }
                         break;
                     #endregion
                     #region 爆弹发射
-                    case dataCon.op.bom_fire:
+                    case dataCon.op.boomEff:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) &&
                             dyReader.ReadInt32(out innerOP))
                         {
@@ -640,21 +640,21 @@ namespace gamekz
                             var f = BoomCreater.createEff();
                             for (int i = 0; i < f.effs.Count; i++)
                             {
-                                bullet sf = new bullet("images/boom/mo.png", 10, Looper, dataCon.presonSkin.NULL, 1);
+                                bullet sf = new bullet("images/boom/mo.png", 10, Looper, dataCon.presonSkin.spFire, 1);
                                 // Bomb effects are flagged as current fire, so their hits on
                                 // enemies are reported to the server.
                                 sf.IsCurrentFire = true;
                                 sf.Id = f.effs[i];
                                 sf.X = f.x[i];
                                 sf.Y = -sf.ActualHeight + 1;
-                                sf.keyState = dataCon.keyStateEnum.boom;
+                                sf.keyState = dataCon.keyStateEnum.down;
                                 AddSpFire(sf);
                             }
                         }
                         break;
                     #endregion
                     #region hp发生变化
-                    case dataCon.op.hp_change:
+                    case dataCon.op.spHurt:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) &&
                             dyReader.ReadInt32(out innerOP))
                         {
@@ -666,7 +666,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region mp发生变化
-                    case dataCon.op.mp_change:
+                    case dataCon.op.spUdMp:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) &&
                             dyReader.ReadInt32(out innerOP))
                         {
@@ -678,7 +678,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 必杀技准备完成
-                    case dataCon.op.ht_fire_ok:
+                    case dataCon.op.boomHas:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) &&
                               dyReader.ReadString(out toId, Encoding.UTF8) &&
                             dyReader.ReadInt32(out innerOP1) && dyReader.ReadInt32(out offerX) && dyReader.ReadInt32(out offerY))
@@ -689,18 +689,18 @@ namespace gamekz
                                 sps[userId].TotalPp = 0;
                             }
                             //后添加到SpFire队列
-                            bullet sf = new bullet("images/boom/has.png", innerOP1, Looper, dataCon.presonSkin.NULL, 1);
+                            bullet sf = new bullet("images/boom/has.png", innerOP1, Looper, dataCon.presonSkin.spFire, 1);
                             sf.IsCurrentFire = false;
                             sf.Id = toId;
                             sf.X = offerX+5;
                             sf.Y = offerY;
-                            sf.keyState = dataCon.keyStateEnum.Normal;
+                            sf.keyState = dataCon.keyStateEnum.right;
                             AddSpFire(sf);
                         }
                         break;
                     #endregion
                     #region pp发生变化
-                    case dataCon.op.pp_change:
+                    case dataCon.op.spUdPp:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) &&
                            dyReader.ReadInt32(out innerOP))
                         {
@@ -712,7 +712,7 @@ namespace gamekz
                         break;
                     #endregion
                     #region 有人死亡
-                    case dataCon.op.man_die:
+                    case dataCon.op.userDie:
                         if (dyReader.ReadString(out userId, Encoding.UTF8))
                         {
                             sprite tr=getSprite(userId);
@@ -842,7 +842,7 @@ namespace gamekz
         {
             foreach (KeyValuePair<string, bullet> spv in ems)
             {
-                if (spv.Value.X < myBody.X - size || spv.Value.X > myBody.Height + myBody.X + size || spv.Value.Y < myBody.Y - size || spv.Value.Y > myBody.Width + myBody.Y + size)
+                if (!(spv.Value.X < myBody.X - size || spv.Value.X > myBody.Height + myBody.X + size || spv.Value.Y < myBody.Y - size || spv.Value.Y > myBody.Width + myBody.Y + size))
                 {
                     if (collTest.CheckCollision(myBody, myBody.body, spv.Value, spv.Value.body))
                     {
@@ -862,14 +862,14 @@ namespace gamekz
             {
                 if (spv.Value.active)
                 {
-                    if (spv.Value.X < myBody.X - size || spv.Value.X > myBody.X + size || spv.Value.Y < myBody.Y - size || spv.Value.Y > myBody.Y + size)
+                    if (!(spv.Value.X < myBody.X - size || spv.Value.X > myBody.X + size || spv.Value.Y < myBody.Y - size || spv.Value.Y > myBody.Y + size))
                     {
                         if (collTest.CheckCollision(myBody, myBody.body, spv.Value, spv.Value.body))
                         {
                             // Marked inactive so the pickup is reported only once. The award stays
                             // on screen until the server's eat_award disposes it.
                             spv.Value.active = false;
-                            nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.sp_eat_award), DYWriter.GetDYBytes(myId, Encoding.UTF8), DYWriter.GetDYBytes((int)spv.Value.award), DYWriter.GetDYBytes(spv.Value.Id, Encoding.UTF8)));
+                            nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.colWar), DYWriter.GetDYBytes(myId, Encoding.UTF8), DYWriter.GetDYBytes((int)spv.Value.award), DYWriter.GetDYBytes(spv.Value.Id, Encoding.UTF8)));
                         }
                     }
                 }
@@ -885,14 +885,14 @@ namespace gamekz
             List<KeyValuePair<string, bullet>> kList = emFire.ToList<KeyValuePair<string, bullet>>();
             foreach (KeyValuePair<string, bullet> spv in kList)
             {
-                if (spv.Value.X < myBody.X - size || spv.Value.X > myBody.Height + myBody.X + size || spv.Value.Y < myBody.Y - size || spv.Value.Y > myBody.Width + myBody.Y + size)
+                if (!(spv.Value.X < myBody.X - size || spv.Value.X > myBody.Height + myBody.X + size || spv.Value.Y < myBody.Y - size || spv.Value.Y > myBody.Width + myBody.Y + size))
                 {
                     if (collTest.CheckCollision(myBody, myBody.body, spv.Value, spv.Value.body))
                     {
                         // Taking an enemy shot empties the PP gauge. The server is told to remove
                         // the shot before the local HP loss and removal.
                         myBody.TotalPp = 0;
-                        nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.boom_fire_dispose), DYWriter.GetDYBytes(spv.Key, Encoding.UTF8)));
+                        nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.spBoomEmf), DYWriter.GetDYBytes(spv.Key, Encoding.UTF8)));
                         subSpHp(myBody, spv.Value.power);
                         DisposeEmFire(spv.Key);
                     }
@@ -913,7 +913,7 @@ namespace gamekz
             {
                 foreach (KeyValuePair<string, bullet> sp in n)
                 {
-                    if (em.Value.X < sp.Value.X - size || em.Value.X > sp.Value.Height + sp.Value.X + size || em.Value.Y < sp.Value.Y - size || em.Value.Y > sp.Value.Width + sp.Value.Y + size)
+                    if (!(em.Value.X < sp.Value.X - size || em.Value.X > sp.Value.Height + sp.Value.X + size || em.Value.Y < sp.Value.Y - size || em.Value.Y > sp.Value.Width + sp.Value.Y + size))
                     {
                         if (collTest.CheckCollision(em.Value, em.Value.body, sp.Value, sp.Value.body))
                         {
@@ -925,7 +925,7 @@ namespace gamekz
                             {
                                 // The enemy's position is reported as whole pixels.
                                 var pt = em.Value.GetPosition();
-                                nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.sp_boom),
+                                nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.subEm),
                                     DYWriter.GetDYBytes(em.Key, Encoding.UTF8), DYWriter.GetDYBytes(sp.Value.power), 
                                     DYWriter.GetDYBytes((int)pt.X), DYWriter.GetDYBytes((int)pt.Y)));
                             }
@@ -951,7 +951,7 @@ namespace gamekz
                 // steps exact, so the modulo test matches.
                 if (e % 10 == 0)
                 {
-                    nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.hp_change),
+                    nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.spHurt),
                                 DYWriter.GetDYBytes(st.Id, Encoding.UTF8), DYWriter.GetDYBytes((int)st.TotalHp)));
                 }
             }
@@ -959,7 +959,7 @@ namespace gamekz
             {
                 myBody.body.Effect = new System.Windows.Media.Effects.BlurEffect();
                 myBody.live = false;
-                nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.man_die),
+                nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.userDie),
                                             DYWriter.GetDYBytes(myId, Encoding.UTF8)));
             }
         }
@@ -985,7 +985,7 @@ namespace gamekz
                         this.oldPoint = new Point(myBody.X, myBody.Y);
                         // Coordinates are truncated to int for the wire. oldPoint keeps the
                         // unrounded values.
-                        this.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.sp_move),
+                        this.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.move),
                                                 DYWriter.GetDYBytes(myId, Encoding.UTF8),
                                                 DYWriter.GetDYBytes((int)myBody.X),
                                                 DYWriter.GetDYBytes((int)myBody.Y)));

@@ -42,41 +42,41 @@ namespace gamekz
         {
             // Screen Y grows downward, so FRONT lowers Y. Any unlisted state leaves position
             // unchanged.
-            if (keyState == keyStateEnum.FRONT)
+            if (keyState == keyStateEnum.up)
             {
                 Y -= speed;
             }
-            if (keyState == keyStateEnum.BACK)
+            if (keyState == keyStateEnum.down)
             {
                 Y += speed;
             }
-            if (keyState == keyStateEnum.LEFT)
+            if (keyState == keyStateEnum.left)
             {
                 X -= speed;
             }
-            if (keyState == keyStateEnum.RIGHT)
+            if (keyState == keyStateEnum.right)
             {
                 X += speed;
             }
 
             // Diagonals apply the full speed to both axes, so speed 4 covers about 5.7 units per
             // update.
-            if (keyState == keyStateEnum.LEFTFRONT)
+            if (keyState == keyStateEnum.leftUp)
             {
                 X -= speed;
                 Y -= speed;
             }
-            if (keyState == keyStateEnum.LEFTBACK)
+            if (keyState == keyStateEnum.leftDown)
             {
                 X -= speed;
                 Y += speed;
             }
-            if (keyState == keyStateEnum.RIGHTFRONT)
+            if (keyState == keyStateEnum.rightUp)
             {    
                 X += speed;
                 Y -= speed;
             }
-            if (keyState == keyStateEnum.RIGHTBACK)
+            if (keyState == keyStateEnum.rightDown)
             {
                 X += speed;
                 Y += speed;

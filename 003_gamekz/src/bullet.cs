@@ -37,13 +37,13 @@ namespace gamekz
             FireConter = 0;
             power = Power;
             preson = Preson;//谁的子弹？
-            ani = dataCon.aniSkin.飞;//子弹状态 - 飞
+            ani = dataCon.aniSkin.stop;//子弹状态 - 飞
             heart = Heart;//时间控件
             // The timer holds this handler until Dispose runs, which keeps the bullet alive and
             // ticking.
             heart.Tick += new EventHandler(heart_Tick);//时间控件事件
             speed = Speed;//速度
-            keyState = gamekz.dataCon.keyStateEnum.静;
+            keyState = dataCon.keyStateEnum.stop;
             body.Stretch = System.Windows.Media.Stretch.None;
             Children.Add(body);
             body.Source = GetImage(BodyImage);//子弹图像
@@ -57,11 +57,11 @@ namespace gamekz
             FireConter = 0;
             power = Power;
             preson = Preson;
-            ani = dataCon.aniSkin.飞;
+            ani = dataCon.aniSkin.stop;
             heart = Heart;
             heart.Tick += new EventHandler(heart_Tick);
             speed = Speed;
-            keyState = gamekz.dataCon.keyStateEnum.静;
+            keyState = dataCon.keyStateEnum.stop;
             body.Stretch = System.Windows.Media.Stretch.None;
             this.Children.Add(body);
             // ems is indexed by the enum's numeric value; GetImageFromStream rewinds the stream so
@@ -80,8 +80,8 @@ namespace gamekz
         {
             CacheMode = new BitmapCache { RenderAtScale = 1 };
             frames = fms;
-            ani = dataCon.aniSkin.飞;
-            keyState = gamekz.dataCon.keyStateEnum.静;
+            ani = dataCon.aniSkin.stop;
+            keyState = dataCon.keyStateEnum.stop;
             heart = Heart;
             heart.Tick += new EventHandler(heart_Tick);
             body.Stretch = System.Windows.Media.Stretch.None;
@@ -113,7 +113,7 @@ namespace gamekz
             
         }
         //boss子弹构造函数
-        public bullet(gamekz.dataCon.emSkin es, Point TargetPoint, DispatcherTimer Heart, dataCon.presonSkin Preson, int Power, int Speed)
+        public bullet(dataCon.emSkin es, Point TargetPoint, DispatcherTimer Heart, dataCon.presonSkin Preson, int Power, int Speed)
         {
             CacheMode = new BitmapCache { RenderAtScale = 1 };
             isAnimation = true;
@@ -174,15 +174,15 @@ namespace gamekz
             if (scene != null)
             {
                 // Removal is routed by who fired; any other presonSkin is not removed here.
-                if (preson == gamekz.dataCon.presonSkin.军人)
+                if (preson == dataCon.presonSkin.spFire)
                 {
                     scene.DisposeSpFire(this);
                 }
-                else if(preson == gamekz.dataCon.presonSkin.士兵)
+                else if(preson == dataCon.presonSkin.EmFire)
                 {
                     scene.DisposeEmFire(this);
                 }
-                else if (preson == gamekz.dataCon.presonSkin.上等兵)
+                else if (preson == dataCon.presonSkin.Em)
                 {
                     scene.DisposeEnemy(this);
                 }
@@ -201,12 +201,12 @@ namespace gamekz
             if (!isAnimation)
             {
                 update();//对象更新位置
-                if (preson == gamekz.dataCon.presonSkin.首领)
+                if (preson == dataCon.presonSkin.Boss)
                 {
                     bossAni();
                 }
 
-                if (ani != dataCon.aniSkin.飞)
+                if (ani != dataCon.aniSkin.stop)
                 {
                     playAni();
                 }
@@ -250,15 +250,15 @@ namespace gamekz
                 // <= -20 or X >= scene width + 20.
                 if (X <= -ActualWidth || X >= ActualWidth + scene.ActualWidth || Y <= -ActualHeight || Y >= ActualHeight + scene.ActualHeight)
                 {
-                    if (preson == gamekz.dataCon.presonSkin.军人)
+                    if (preson == dataCon.presonSkin.spFire)
                     {
                         scene.DisposeSpFire(this);
                     }
-                    else if (preson == gamekz.dataCon.presonSkin.士兵)
+                    else if (preson == dataCon.presonSkin.EmFire)
                     {
                         scene.DisposeEmFire(this);
                     }
-                    else if (preson == gamekz.dataCon.presonSkin.上等兵)
+                    else if (preson == dataCon.presonSkin.Em)
                     {
                         scene.DisposeEnemy(this);
                     }

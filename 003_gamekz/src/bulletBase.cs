@@ -28,15 +28,15 @@ namespace gamekz
                 stepCount = 0;
                 //触发切换动作
                 //动作切换
-                if (ani == gamekz.dataCon.aniSkin.走)
+                if (ani == dataCon.aniSkin.donwUp)
                 {
-                    if (this.keyState == gamekz.dataCon.keyStateEnum.左)
+                    if (this.keyState == dataCon.keyStateEnum.down)
                     {
-                        this.keyState = gamekz.dataCon.keyStateEnum.左移;
+                        this.keyState = dataCon.keyStateEnum.up;
                     }
-                    else if (this.keyState == gamekz.dataCon.keyStateEnum.左移)
+                    else if (this.keyState == dataCon.keyStateEnum.up)
                     {
-                        this.keyState = dataCon.keyStateEnum.左;
+                        this.keyState = dataCon.keyStateEnum.down;
                     }
                 }
             }
@@ -50,11 +50,11 @@ namespace gamekz
             Scene sc = (Scene)Parent;
             if (Y <= 0)
             {
-                keyState = dataCon.keyStateEnum.下;
+                keyState = dataCon.keyStateEnum.down;
             }
             else if (Y >= sc.Height - Height)
             {
-                keyState = dataCon.keyStateEnum.上;
+                keyState = dataCon.keyStateEnum.up;
             }
         }
         internal bool active = true;

@@ -67,40 +67,40 @@ namespace gamekz
                 // gives A, and W+S with no A or D gives S.
                 if (kh.IsKeyPressed(Key.A) & kh.IsKeyPressed(Key.W))
                 {
-                    doKeys(keyStateEnum.W_A);
+                    doKeys(keyStateEnum.leftUp);
                 }
                 else if (kh.IsKeyPressed(Key.A) & kh.IsKeyPressed(Key.S))
                 {
-                    doKeys(keyStateEnum.S_A);
+                    doKeys(keyStateEnum.leftDown);
                 }
                 else if (kh.IsKeyPressed(Key.D) & kh.IsKeyPressed(Key.W))
                 {
-                    doKeys(keyStateEnum.W_D);
+                    doKeys(keyStateEnum.rightUp);
                 }
                 else if (kh.IsKeyPressed(Key.D) & kh.IsKeyPressed(Key.S))
                 {
-                    doKeys(keyStateEnum.S_D);
+                    doKeys(keyStateEnum.rightDown);
                 }
                 else if (kh.IsKeyPressed(Key.A))
                 {
-                    doKeys(keyStateEnum.A);
+                    doKeys(keyStateEnum.left);
                 }
                 else if (kh.IsKeyPressed(Key.D))
                 {
-                    doKeys(keyStateEnum.D);
+                    doKeys(keyStateEnum.right);
                 }
                 else if (kh.IsKeyPressed(Key.S))
                 {
-                    doKeys(keyStateEnum.S);
+                    doKeys(keyStateEnum.down);
                 }
                 else if (kh.IsKeyPressed(Key.W))
                 {
-                    doKeys(keyStateEnum.W);
+                    doKeys(keyStateEnum.up);
                 }
             }
             else
             {
-                doKeys(keyStateEnum.empty);
+                doKeys(keyStateEnum.stop);
             }
             // The fire group also raises one state every tick, and asd when idle. When several
             // keys are held, J wins over K, and K wins over L.
@@ -108,28 +108,28 @@ namespace gamekz
             {
                 if (kh.IsKeyPressed(Key.J))
                 {
-                    doKeys(keyStateEnum.R);
+                    doKeys(keyStateEnum.fire);
                 }
                 else if (kh.IsKeyPressed(Key.K))
                 {
-                    doKeys(keyStateEnum.x);
+                    doKeys(keyStateEnum.boom);
                 }
                 else if (kh.IsKeyPressed(Key.L))
                 {
-                    doKeys(keyStateEnum.X);
+                    doKeys(keyStateEnum.tab);
                 }
             }
             else
             {
-                doKeys(keyStateEnum.asd);
+                doKeys(keyStateEnum.fireBoomStop);
             }
         }
         /// <summary>
         /// The last state seen per group starts at the idle values empty and asd, so the idle state
         /// counts as a repeat until a key is pressed.
         /// </summary>
-        internal keyStateEnum keyG1 = keyStateEnum.empty;
-        internal keyStateEnum keyG2 = keyStateEnum.asd;
+        internal keyStateEnum keyG1 = keyStateEnum.stop;
+        internal keyStateEnum keyG2 = keyStateEnum.fireBoomStop;
         internal void setG1(keyStateEnum key)
         {
             keyG1 = key;

@@ -43,7 +43,7 @@ namespace gamekz
         private void addMap(int mapid)
         {
             Image im = new Image { CacheMode = new BitmapCache { RenderAtScale = 1 } };
-            im.Source = other.GetImageFromStream(mapImgs[mapid]);
+            im.Source = GameBase.GetImageFromStream(mapImgs[mapid]);
             this.Children.Add(im);
             //根据图片大小偏移
             if (mapid == 0)

@@ -43,13 +43,13 @@ namespace gamekz.UI
         private void img_T_MouseLeave(object sender, MouseEventArgs e)
         {
             Image img = (Image)sender;
-            img.Source=other.GetImage("/gamekz;component/images/ui/getout1.png");
+            img.Source=GameBase.GetImage("/gamekz;component/images/ui/getout1.png");
         }
 
         private void img_T_MouseEnter(object sender, MouseEventArgs e)
         {
             Image img = (Image)sender;
-            img.Source = other.GetImage("/gamekz;component/images/ui/getout2.png");
+            img.Source = GameBase.GetImage("/gamekz;component/images/ui/getout2.png");
         }
 
         /// <summary>
@@ -61,11 +61,11 @@ namespace gamekz.UI
             Image img = (Image)sender;
             if (img.Tag == null)
             {
-                img.Source = other.GetImage("/gamekz;component/images/ui/ready1.png");
+                img.Source = GameBase.GetImage("/gamekz;component/images/ui/ready1.png");
             }
             else
             {
-                img.Source = other.GetImage("/gamekz;component/images/ui/canel1.png");
+                img.Source = GameBase.GetImage("/gamekz;component/images/ui/canel1.png");
             }
         }
 
@@ -74,11 +74,11 @@ namespace gamekz.UI
             Image img = (Image)sender;
             if (img.Tag == null)
             {
-                img.Source = other.GetImage("/gamekz;component/images/ui/ready2.png");
+                img.Source = GameBase.GetImage("/gamekz;component/images/ui/ready2.png");
             }
             else
             {
-                img.Source = other.GetImage("/gamekz;component/images/ui/canel2.png");
+                img.Source = GameBase.GetImage("/gamekz;component/images/ui/canel2.png");
             }
         }
 
@@ -101,14 +101,14 @@ namespace gamekz.UI
                 // Set before the image swap so the hover handlers pick the cancel images from now
                 // on.
                 img.Tag = "ready";
-                img.Source = other.GetImage("/gamekz;component/images/ui/canel1.png");
+                img.Source = GameBase.GetImage("/gamekz;component/images/ui/canel1.png");
                 mp.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes(9)
                     , DYWriter.GetDYBytes(mp.gw.gameScene.myId, Encoding.UTF8), DYWriter.GetDYBytes(true)));
             }
             else
             {
                 img.Tag = null;
-                img.Source = other.GetImage("/gamekz;component/images/ui/ready1.png");
+                img.Source = GameBase.GetImage("/gamekz;component/images/ui/ready1.png");
                 mp.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes(9)
                       , DYWriter.GetDYBytes(mp.gw.gameScene.myId, Encoding.UTF8), DYWriter.GetDYBytes(false)));
             }
