@@ -323,7 +323,8 @@ namespace gamekz
                 {
                     if (gw.gameScene.myBody.live)
                     {
-                        if (state == keyStateEnum.fire || state == keyStateEnum.boom || state == keyStateEnum.tab)
+                        if (state == keyStateEnum.fire || state == keyStateEnum.boom || state == keyStateEnum.tab
+                            || state == keyStateEnum.fireBoomStop)
                         {
                             if (!km.isKeyRepeat2(state))
                             {

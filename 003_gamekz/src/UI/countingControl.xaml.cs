@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace gamekz.UI
+{
+    public partial class countingControl : UserControl
+    {
+        public countingControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
