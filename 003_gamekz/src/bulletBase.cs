@@ -20,8 +20,8 @@ namespace gamekz
         //播放动作
         internal void playAni()
         {
-            // stepCount rises by 10 per call and resets at 150, so the walk frame flips between 左
-            // and 左移 every 15th call; other key states are left alone.
+            // stepCount rises by 10 per call and resets at 150, so the walk frame flips between down
+            // and up every 15th call; other key states are left alone.
             stepCount += 10;
             if (stepCount == 150)
             {

@@ -59,12 +59,12 @@ namespace gamekz
         private void keyLoop_Tick(object sender, EventArgs e)
         {
 
-            // The movement group raises exactly one state every tick, and empty when no movement
+            // The movement group raises exactly one state every tick, and stop when no movement
             // key is down.
             if (kh.IsKeyPressed(Key.W) || kh.IsKeyPressed(Key.S) || kh.IsKeyPressed(Key.D) || kh.IsKeyPressed(Key.A))
             {
-                // Diagonals are tested first, and A beats D. For example, A+W+D gives W_A, A+D
-                // gives A, and W+S with no A or D gives S.
+                // Diagonals are tested first, and A beats D. For example, A+W+D gives leftUp, A+D
+                // gives left, and W+S with no A or D gives down.
                 if (kh.IsKeyPressed(Key.A) & kh.IsKeyPressed(Key.W))
                 {
                     doKeys(keyStateEnum.leftUp);
@@ -102,7 +102,7 @@ namespace gamekz
             {
                 doKeys(keyStateEnum.stop);
             }
-            // The fire group also raises one state every tick, and asd when idle. When several
+            // The fire group also raises one state every tick, and fireBoomStop when idle. When several
             // keys are held, J wins over K, and K wins over L.
             if (kh.IsKeyPressed(Key.J) || kh.IsKeyPressed(Key.K) || kh.IsKeyPressed(Key.L))
             {
@@ -125,7 +125,7 @@ namespace gamekz
             }
         }
         /// <summary>
-        /// The last state seen per group starts at the idle values empty and asd, so the idle state
+        /// The last state seen per group starts at the idle values stop and fireBoomStop, so the idle state
         /// counts as a repeat until a key is pressed.
         /// </summary>
         internal keyStateEnum keyG1 = keyStateEnum.stop;
