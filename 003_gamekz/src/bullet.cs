@@ -147,7 +147,7 @@ namespace gamekz
             DA.To = targetPoint.X;//倍速时长
             DA.Duration = new Duration(TimeSpan.FromMilliseconds(len));
             Storyboard.SetTarget(DA, this);
-            Storyboard.SetTargetProperty(DA, new PropertyPath("(Canvas.Left)"));
+            Storyboard.SetTargetProperty(DA, new PropertyPath(XProperty));
 
             st.Children.Add(DA);
 
@@ -158,7 +158,7 @@ namespace gamekz
             // Both axes share one duration so the shot reaches the target's X and Y together.
             DA.Duration = new Duration(TimeSpan.FromMilliseconds(len));
             Storyboard.SetTarget(DA, this);
-            Storyboard.SetTargetProperty(DA, new PropertyPath("(Canvas.Top)"));
+            Storyboard.SetTargetProperty(DA, new PropertyPath(YProperty));
 
             st.Children.Add(DA);
             st.Begin();

@@ -10,7 +10,7 @@ namespace gamekz
     {
         public bool CheckCollision(GameBase a, Image aBody, GameBase b, Image bBody)
         {
-            // GetPosition reads Canvas.Left/Top, which the storyboards of doAni move too.
+            // GetPosition reads Canvas.Left/Top, which follow X/Y, also while doAni animates them.
             Point pa = a.GetPosition();
             Point pb = b.GetPosition();
             return pa.X < pb.X + bBody.ActualWidth && pb.X < pa.X + aBody.ActualWidth
