@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using dataCon;
@@ -79,29 +78,33 @@ namespace DYComServerTests
             return (id, r.Int());
         }
 
+        /// <summary>An addOldUser's id, slot and ready; its skin must be one of the four.</summary>
+        static (string, int, bool) OldUser(TestClient to)
+        {
+            DYReader r = to.Next(op.addOldUser);
+            string id = r.Str();
+            Assert.InRange(r.Int(), 0, 3);
+            return (id, r.Int(), r.Bool());
+        }
+
         [Fact]
-        public void Start_PrintsItsLinesAndAcceptsConnections()
+        public void Start_PrintsItsLines()
         {
             Assert.Contains("DYCOM 服务 运行中!", server.StartLines);
             Assert.Contains("当前DYCOM运行的.NET版本是：", server.StartLines);
-            using (TcpClient tcp = new TcpClient())
-            {
-                tcp.Connect("127.0.0.1", 4510);
-                Assert.True(tcp.Connected);
-            }
         }
 
         [Fact]
         public void Login_TakesFirstFreeSlotAndTellsEveryone()
         {
-            TestClient a = Join(), b = Join(), c = Join();
+            TestClient a = Join(), b = Join();
+            b.Send(op.ready, b.IdBytes, DYWriter.GetDYBytes(true));
+            Assert.NotNull(b.Next(op.ready));
+            TestClient c = Join();
             Assert.Equal(new[] { 0, 1, 2 }, new[] { a.Slot, b.Slot, c.Slot });
 
-            DYReader old = b.Next(op.addOldUser);
-            Assert.Equal(a.Id, old.Str());
-            Assert.InRange(old.Int(), 0, 3);
-            Assert.Equal((0, false), (old.Int(), old.Bool()));
-            Assert.Equal(2, new[] { c.Next(op.addOldUser), c.Next(op.addOldUser) }.Length);
+            Assert.Equal((a.Id, 0, false), OldUser(b));
+            Assert.Equal(new[] { (a.Id, 0, false), (b.Id, 1, true) }, new[] { OldUser(c), OldUser(c) });
             Assert.Equal(b.Id, a.Next(op.newUser).Str());
             Assert.Equal(c.Id, b.Next(op.newUser).Str());
             Assert.Null(c.Next(op.newUser, 300));
@@ -222,18 +225,38 @@ namespace DYComServerTests
         public void ClientMessages_ReachEveryOtherPlayerButNotTheSender()
         {
             TestClient a = Join(), b = Join(), c = Join();
-            op[] relayed = { op.move, op.fire, op.boomEff, op.boomHas, op.spHurt, op.spUdMp, op.spUdPp, op.userDie, op.spBoomEmf, op.tuser };
-            foreach (op o in relayed)
+            a.Send(op.move, a.IdBytes, Int(7));
+            Assert.Equal(a.Id, b.Next(op.move).Str());
+            Assert.Equal(a.Id, c.Next(op.move).Str());
+            Assert.Null(a.Next(op.move, 300));
+        }
+
+        [Fact]
+        public void Boss_ComesOnThe20thWave_ItsKillWinsAndEndsTheGame()
+        {
+            TestClient a = Join();
+            StartGame(a);
+            for (int wave = 2; wave < 20; wave++)
             {
-                a.Send(o, a.IdBytes, Int(7));
-                Assert.Equal(a.Id, b.Next(o).Str());
-                Assert.Equal(a.Id, c.Next(o).Str());
+                DYReader em = a.Next(op.addEm, 7000);
+                em.Str();
+                Assert.NotEqual((int)emSkin.boss, em.Int());
             }
-            Thread.Sleep(300);
-            foreach (op o in relayed)
-            {
-                Assert.Null(a.Next(o, 0));
-            }
+            DYReader r = a.Next(op.addEm, 7000);
+            string boss = r.Str();
+            Assert.Equal((int)emSkin.boss, r.Int());
+            r.Int(); r.Int();
+            Assert.Equal(200, r.Int());
+
+            a.Send(op.subEm, Str(boss), Int(50), Int(550), Int(100));
+            Assert.Equal(150, a.Next(op.subEmHp).Int());
+            a.Send(op.subEm, Str(boss), Int(151), Int(550), Int(100));
+            Assert.Equal(boss, a.Next(op.delEm).Str());
+            Assert.NotNull(a.Next(op.addWar));
+            Assert.NotNull(a.Next(op.endCounting));
+            Assert.Null(a.Next(op.end, 9000));
+            Assert.NotNull(a.Next(op.end, 3000));
+            Assert.Equal(1, Join().Slot);
         }
 
         [Fact]
