@@ -182,12 +182,12 @@ namespace DYComServerTests
         }
 
         [Fact]
-        public void Hit_KillsBelowZero_OtherHitsSendNothing()
+        public void Hit_KillsAtZero_OtherHitsSendNothing()
         {
             TestClient a = Join(), b = Join();
             var (enemy, hp) = StartGame(a, b);
 
-            a.Send(op.subEm, Str(enemy), Int(hp), Int(300), Int(200));
+            a.Send(op.subEm, Str(enemy), Int(hp - 1), Int(300), Int(200));
             a.Send(op.subEm, Str("nobody"), Int(100), Int(300), Int(200));
             Assert.Null(b.Next(op.delEm, 800));
             Assert.Null(b.Next(op.subEmHp, 0));

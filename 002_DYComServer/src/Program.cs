@@ -5,6 +5,7 @@ using System.Text;
 using DYCom_Net4;
 using System.Timers;
 using System.Threading;
+using System.Runtime.CompilerServices;
 using dataCon;
 
 namespace DYComServer游戏服务端
@@ -55,6 +56,9 @@ namespace DYComServer游戏服务端
             mainLoop.Interval = 1000;
         }
 
+        // Timers, pool work and socket callbacks run on different threads; each takes this
+        // object's lock (Synchronized locks this, as lock (this) does) before it touches the game.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void mainLoop_Elapsed(object sender, ElapsedEventArgs e)
         {
             beginCount++;
@@ -71,6 +75,7 @@ namespace DYComServer游戏服务端
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void emFLoop_Elapsed(object sender, ElapsedEventArgs e)
         {
             server.SendToAll<myClient>(clients,DYWriter.Merge(DYWriter.GetDYBytes((int)op.addBoom),DYWriter.GetDYBytes(5)));
@@ -79,11 +84,12 @@ namespace DYComServer游戏服务端
         int emCount = 20, emCout = 0;
         List<emData> enemys = new List<emData>();
         List<award> awards = new List<award>();
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void emLoop_Elapsed(object sender, ElapsedEventArgs e)
         {
             if (clients.Count > 0) {
                 emCout++;
-                if (emCout != emCount)
+                if (emCout < emCount)
                 {
                     emFLoop.Stop();
                     enemy em = new enemy();
@@ -120,18 +126,21 @@ namespace DYComServer游戏服务端
                     ThreadPool.QueueUserWorkItem((obj) =>
                         {
                             Thread.Sleep(1000 * 60 * 10);
-                            if (enemys.Where(t => t.emSkin.Equals(emSkin.boss)).Count() > 0)//游戏失败
+                            lock (this)
                             {
-                                enemys.Clear();
-                                awards.Clear();
-                                foreach (myClient c in clients)
+                                if (enemys.Contains(m))//这局的boss还在，游戏失败
                                 {
-                                    c.canBegin = false;
-                                    c.ready = false;
+                                    enemys.Clear();
+                                    awards.Clear();
+                                    foreach (myClient c in clients)
+                                    {
+                                        c.canBegin = false;
+                                        c.ready = false;
+                                    }
+                                    this.running = false;
+                                    reSetGameData();
+                                    server.SendToAll<myClient>(clients, DYWriter.GetDYBytes((int)op.end));
                                 }
-                                this.running = false;
-                                reSetGameData();
-                                server.SendToAll<myClient>(clients, DYWriter.GetDYBytes((int)op.end));
                             }
                         });
                 }
@@ -147,6 +156,7 @@ namespace DYComServer游戏服务端
             enemys = new List<emData>();
             awards = new List<award>();
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void server_OnConnetEvent(DYSocket e, bool IsConneted)
         {
             Console.WriteLine(e.SocketArgs.AcceptSocket.RemoteEndPoint.ToString() + " 已接入");
@@ -160,6 +170,7 @@ namespace DYComServer游戏服务端
                 e.SocketArgs.UserToken = m;
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void server_OnDataEvent(byte[] data, UserInfo user)
         {
             DYReader rd = new DYReader(data);
@@ -181,7 +192,7 @@ namespace DYComServer游戏服务端
                         {
                             emData em = enemys.Where(m => m.emId.Equals(emid)).First();
                             em.hp -= hp;//判断敌机
-                            if (em.hp < 0)
+                            if (em.hp <= 0)
                             {
                                 if (!em.emSkin.Equals(emSkin.boss))//普通敌机
                                 {
@@ -213,15 +224,18 @@ namespace DYComServer游戏服务端
                                     ThreadPool.QueueUserWorkItem((obj) =>
                                     {
                                         Thread.Sleep(10*1000);         
-                                        enemys.Clear();
-                                        awards.Clear();
-                                        foreach (myClient c in clients)
+                                        lock (this)
                                         {
-                                            c.canBegin = false;
-                                            c.ready = false;
+                                            enemys.Clear();
+                                            awards.Clear();
+                                            foreach (myClient c in clients)
+                                            {
+                                                c.canBegin = false;
+                                                c.ready = false;
+                                            }
+                                            this.running = false;
+                                            server.SendToAll<myClient>(clients,DYWriter.GetDYBytes((int)op.end));
                                         }
-                                        this.running = false;
-                                        server.SendToAll<myClient>(clients,DYWriter.GetDYBytes((int)op.end));
                                     });
                                 }
                             }
@@ -357,6 +371,7 @@ namespace DYComServer游戏服务端
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void server_OnDisConnetEvent(DYSocket e)
         {
             if (e.SocketArgs.UserToken != null)
