@@ -76,10 +76,17 @@ namespace gamekz
         /// <param name="e"></param>
         private void wcWma_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
-            // When a download fails, loadComplate is not raised, so listeners get nothing at all.
+            // Detached again, so a later load on this Loader runs only its own handler.
+            wc.OpenReadCompleted -= new OpenReadCompletedEventHandler(wcWma_OpenReadCompleted);
+            // When a download fails, loadComplate is raised with an empty list, as for a zip
+            // without 1.wma.
             if (e.Error == null)
             {
                 complate(e.Result, ".wma");
+            }
+            else
+            {
+                loadHandler(new List<StreamResourceInfo>());
             }
         }
 
@@ -90,9 +97,14 @@ namespace gamekz
         /// <param name="e"></param>
         private void wcPng_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
+            wc.OpenReadCompleted -= new OpenReadCompletedEventHandler(wcPng_OpenReadCompleted);
             if (e.Error == null)
             {
                 complate(e.Result, ".png");
+            }
+            else
+            {
+                loadHandler(new List<StreamResourceInfo>());
             }
         }
         /// <summary>

@@ -67,7 +67,10 @@ namespace gamekz
                 {
                 sound = sounds;
                 this.Children.Add(soundPlayer.sound);
-                this.soundPlayer.MakeSound(sound[0].Stream, true);
+                if (sound.Count > 0)
+                {
+                    this.soundPlayer.MakeSound(sound[0].Stream, true);
+                }
                 });
                
             };
@@ -602,8 +605,11 @@ namespace gamekz
                                 addMp(eaterId);
                             }
                             // sound[1] is the pickup sound. sound stays empty until the loader
-                            // completes, and it needs at least two entries here.
-                            myBody.MakeSound(sound[1].Stream, false);
+                            // completes, and an award eaten before then plays nothing.
+                            if (sound.Count > 1)
+                            {
+                                myBody.MakeSound(sound[1].Stream, false);
+                            }
                         }
                         break;
                     #endregion
@@ -906,13 +912,15 @@ namespace gamekz
         /// </summary>
         private void spfcollstionEmf() { 
             // Both are snapshots for the same reason: DisposeSpFire removes from spFire during the
-            // nested loop.
+            // nested loop. A shot already taken off by an earlier enemy is skipped, so one shot
+            // reports one hit.
             List<KeyValuePair<string, bullet>> m = ems.ToList<KeyValuePair<string, bullet>>();
             List<KeyValuePair<string, bullet>> n = spFire.ToList<KeyValuePair<string, bullet>>();
             foreach (KeyValuePair<string, bullet> em in m)
             {
                 foreach (KeyValuePair<string, bullet> sp in n)
                 {
+                    if (!spFire.ContainsKey(sp.Key)) continue;
                     if (!(em.Value.X < sp.Value.X - size || em.Value.X > sp.Value.Height + sp.Value.X + size || em.Value.Y < sp.Value.Y - size || em.Value.Y > sp.Value.Width + sp.Value.Y + size))
                     {
                         if (collTest.CheckCollision(em.Value, em.Value.body, sp.Value, sp.Value.body))

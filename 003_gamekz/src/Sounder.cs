@@ -44,7 +44,9 @@ namespace gamekz
         private void SoundStart(bool loop)
         {
             // Looping works by restarting on MediaEnded rather than through a built-in loop
-            // setting.
+            // setting. The handler is removed first so it is never attached twice, and a
+            // non-looping sound that follows a looping one plays once.
+            sound.MediaEnded -= new RoutedEventHandler(sound_MediaEnded);
             if (loop)
             {
                 sound.MediaEnded += new RoutedEventHandler(sound_MediaEnded);

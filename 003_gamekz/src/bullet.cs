@@ -134,9 +134,9 @@ namespace gamekz
         #region //第一种 直线运动
         internal void doAni()
         {
-            // Duration depends on the start X, not on the distance to the target: (X + 120) *
-            // speed ms, e.g. X 200 and speed 5 give 1600 ms.
-            double len = this.X+120;
+            // Duration is the X distance to the target times speed ms (speed is ms per pixel),
+            // e.g. X 200 to -120 at speed 5 gives 1600 ms.
+            double len = Math.Abs(targetPoint.X - this.X);
             //先移动X   匀速时间= 路程/速度 = linetime
             len *= speed; //最终动画时间
             Storyboard st = new Storyboard();
