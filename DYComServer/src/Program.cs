@@ -334,23 +334,23 @@ namespace DYComServer游戏服务端
             myClient user = obj as myClient;
             if(!running){
             clients.Add(user);
-            if (clients.Where(c => c.offer.Equals((int)0)).Count() == 0)
+            if (clients.Where(c => c.offer.Equals(0)).Count() == 0)
             {
                 user.offer = 0;
             }
-            else if (clients.Where(c => c.offer.Equals((int)1)).Count() == 0)
+            else if (clients.Where(c => c.offer.Equals(1)).Count() == 0)
             {
                 user.offer = 1;
             }
-            else if (clients.Where(c => c.offer.Equals((int)2)).Count() == 0)
+            else if (clients.Where(c => c.offer.Equals(2)).Count() == 0)
             {
                 user.offer = 2;
             }
-            else if (clients.Where(c => c.offer.Equals((int)3)).Count() == 0)
+            else if (clients.Where(c => c.offer.Equals(3)).Count() == 0)
             {
                 user.offer = 3;
             }
-            else if (clients.Where(c => c.offer.Equals((int)4)).Count() == 0)
+            else if (clients.Where(c => c.offer.Equals(4)).Count() == 0)
             {
                 user.offer = 4;
             }

@@ -41,7 +41,7 @@ namespace gamekz
         {
             // The copy only runs one way: setting Canvas.Left directly moves the sprite but leaves
             // X at its old value.
-            GameBase thisobj = (GameBase)d; thisobj.SetValue(LeftProperty, (double)e.NewValue);
+            d.SetValue(LeftProperty, e.NewValue);
         }
 
 
@@ -60,8 +60,7 @@ namespace gamekz
         }
         private static void changeYProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GameBase thisobj = (GameBase)d; 
-            thisobj.SetValue(TopProperty, (double)e.NewValue);
+            d.SetValue(TopProperty, e.NewValue);
         }
 
         public static readonly DependencyProperty ZProperty = DependencyProperty.Register("Z", typeof(int), typeof(GameBase), new PropertyMetadata(new PropertyChangedCallback(changeZProperty)));
@@ -80,7 +79,7 @@ namespace gamekz
 
         private static void changeZProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GameBase thisobj = (GameBase)d;thisobj.SetValue(ZIndexProperty, (int)e.NewValue);
+            d.SetValue(ZIndexProperty, e.NewValue);
         }
 
 

@@ -225,26 +225,22 @@ namespace gamekz
 
             // Each collection is iterated through a copy, so the loop stays valid even if disposal
             // removes entries from the collection.
-            List<KeyValuePair<string, bullet>> bullets1 = gw.gameScene.spFire.ToList();            
-            foreach (var b in bullets1)
+            foreach (var b in gw.gameScene.spFire.ToList())
             {
                 gw.gameScene.DisposeSpFire(b.Key);
             }
 
-            List<KeyValuePair<string, bullet>> bullets2 = gw.gameScene.emFire.ToList();
-            foreach (var b in bullets2)
+            foreach (var b in gw.gameScene.emFire.ToList())
             {
                 gw.gameScene.DisposeEmFire(b.Key);
             }
 
-            List<KeyValuePair<string, bullet>> ems = gw.gameScene.ems.ToList();
-            foreach (var em in ems)
+            foreach (var em in gw.gameScene.ems.ToList())
             {
                 gw.gameScene.DisposeEnemy(em.Key);
             }
 
-            List<KeyValuePair<string, bullet>> awards = gw.gameScene.awards.ToList();
-            foreach (var aw in awards)
+            foreach (var aw in gw.gameScene.awards.ToList())
             {
                 gw.gameScene.DisposeAward(aw.Key);
             }            
@@ -380,7 +376,7 @@ namespace gamekz
                                         gw.gameScene.nmg.sendToServer(DYWriter.Merge
                                         (DYWriter.GetDYBytes((int)op.boomEff),
                                         DYWriter.GetDYBytes(gw.gameScene.myId, Encoding.UTF8),
-                                        DYWriter.GetDYBytes((int)be.subMp)));
+                                        DYWriter.GetDYBytes(be.subMp)));
                                     }
                                 }
                             }

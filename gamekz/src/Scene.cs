@@ -148,7 +148,7 @@ namespace gamekz
                             sp.person.tb_userId.Text = sp.Id = userId;
                             sp.offer = offer;
                             AddSprite(sp);
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             page.setPosition(offer, sp);
                             page.setT(offer, true);
                             page.checkBegin();
@@ -166,7 +166,7 @@ namespace gamekz
                             sp.person.tb_userId.Text = sp.Id = userId;
                             sp.offer = offer;
                             AddSprite(sp);
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             page.setPosition(offer, sp);
                             // The ready mark is only set, never cleared, here; a new slot starts
                             // unready.
@@ -194,7 +194,7 @@ namespace gamekz
                             mySprite.offer = offer;
                             myBody = mySprite;
                             this.Children.Add(mySprite);
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             page.setPosition(offer, mySprite);
                             page.setButton(offer, true);
                             page.mapChange(mapId);
@@ -208,7 +208,7 @@ namespace gamekz
                     case dataCon.op.userExit:
                         if (dyReader.ReadString(out userId, Encoding.UTF8))
                         {
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             // A quit message carrying this client's own id disconnects it.
                             if (myId != userId)
                             {
@@ -234,7 +234,7 @@ namespace gamekz
 
                         if (dyReader.ReadString(out userId, Encoding.UTF8))
                         {
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             if (myId != userId)
                             {
                                 sprite pr = getSprite(userId);
@@ -261,7 +261,7 @@ namespace gamekz
                     #region 准备时被T
                     // This message carries no payload. The client disconnects and shows a dialog.
                     case dataCon.op.running:
-                        page = (MainPage)(Application.Current.RootVisual as MainPage);
+                        page = Application.Current.RootVisual as MainPage;
                         page.gw.gameScene.nmg.disConnet();
                         ChildWindow1 c2 = new ChildWindow1();
                         c2.textBlock1.Text = "游戏已经开始，请销后再试!";
@@ -272,7 +272,7 @@ namespace gamekz
                     case dataCon.op.mainUserExit:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) && dyReader.ReadBool(out Ready))
                         {
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             if (page.gw.gameScene.myId == userId)
                             {
                                 // Readiness moves the player from its current slot to slot 0. The
@@ -287,9 +287,8 @@ namespace gamekz
                                     page.setReady(page.gw.gameScene.myBody.offer, Ready);
                                     if (Ready)
                                     {
-                                        var r = page.spc1.bt_spReady as Image;
-                                        r.Tag = "ready";
-                                        r.Source = GameBase.GetImage("/gamekz;component/images/ui/canel1.png");
+                                        page.spc1.bt_spReady.Tag = "ready";
+                                        page.spc1.bt_spReady.Source = GameBase.GetImage("/gamekz;component/images/ui/canel1.png");
                                         page.checkBegin();
                                     }
                                     // Kick buttons are re-shown for every sprite in sps.
@@ -317,7 +316,7 @@ namespace gamekz
                     case dataCon.op.mapChange:
                         if (dyReader.ReadInt32(out mapId))
                         {
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             page.mapChange(mapId);
 
                         }
@@ -327,7 +326,7 @@ namespace gamekz
                     case dataCon.op.ready:
                         if (dyReader.ReadString(out userId, Encoding.UTF8) && dyReader.ReadBool(out Ready))
                         {
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             if (myId.Equals(userId))
                             {
                                 page.setReady(myBody.offer, Ready);
@@ -349,7 +348,7 @@ namespace gamekz
                             // Parent must be a gameWin, or the cast throws.
                             gameWin gw = (gameWin)(this.Parent);
                             gw.loadMap(mapId, mapId);
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             page.setButton(gw.gameScene.myBody.offer, false);
                         }
                         break;
@@ -358,7 +357,7 @@ namespace gamekz
                     case dataCon.op.userCanBegin:
                         if (dyReader.ReadInt32(out offer))
                         {
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             page.setCanBegin(offer, true);
                             // A readied message for another slot only enables that slot. For this
                             // player's own slot it also ends the 30 s checker.
@@ -373,7 +372,7 @@ namespace gamekz
                     case dataCon.op.counting:
                         if (dyReader.ReadInt32(out innerOP))
                         {
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             // The counter image is chosen by number, for example 3 becomes
                             // images/ui/3.png.
                             page.img_count.Source = GameBase.GetImage("images/ui/" + innerOP.ToString() + ".png");
@@ -382,19 +381,19 @@ namespace gamekz
                     #endregion
                     #region 游戏开始
                     case dataCon.op.start:
-                        page = (MainPage)(Application.Current.RootVisual as MainPage);
+                        page = Application.Current.RootVisual as MainPage;
                         page.gw_initFinish();
                         break;
                     #endregion
                     #region 倒计时开始
                     case dataCon.op.endCounting:
-                        page = (MainPage)(Application.Current.RootVisual as MainPage);
+                        page = Application.Current.RootVisual as MainPage;
                         page.showCounter("counting");
                         break;
                     #endregion
                     #region 重启下载地图
                     case dataCon.op.end:
-                        page = (MainPage)(Application.Current.RootVisual as MainPage);
+                        page = Application.Current.RootVisual as MainPage;
                         page.ReStart();
                         break;
                     #endregion
@@ -507,7 +506,7 @@ namespace gamekz
                                         sf.keyState = dataCon.keyStateEnum.down;
                                         AddEnemy(sf);
 
-                                        MainPage p = (MainPage)(Application.Current.RootVisual as MainPage);
+                                        MainPage p = Application.Current.RootVisual as MainPage;
                                             p.bossICon.Visibility = Visibility.Visible;
                                             // innerOP is the emSkin value and is used directly as
                                             // the index into cacheRes.ems.
@@ -527,7 +526,7 @@ namespace gamekz
                     case dataCon.op.subEmHp:
                         if (dyReader.ReadInt32(out innerOP))
                         {
-                            page = (MainPage)(Application.Current.RootVisual as MainPage);
+                            page = Application.Current.RootVisual as MainPage;
                             page.bossICon.setHp(innerOP);
                         }
                         break;
@@ -888,8 +887,7 @@ namespace gamekz
         {
             // Works on a snapshot because DisposeEmFire removes from emFire inside the loop.
             // Changing a Dictionary while enumerating it throws.
-            List<KeyValuePair<string, bullet>> kList = emFire.ToList<KeyValuePair<string, bullet>>();
-            foreach (KeyValuePair<string, bullet> spv in kList)
+            foreach (KeyValuePair<string, bullet> spv in emFire.ToList())
             {
                 if (!(spv.Value.X < myBody.X - size || spv.Value.X > myBody.Height + myBody.X + size || spv.Value.Y < myBody.Y - size || spv.Value.Y > myBody.Width + myBody.Y + size))
                 {
@@ -953,11 +951,10 @@ namespace gamekz
         {
             if (st.TotalHp >= pw) {
                 st.TotalHp -= pw;
-                decimal e = st.TotalHp;
                 // Only multiples of 10 are reported, to limit traffic. Contact damage of 0.1 per
                 // tick takes 100 ticks (about 2 s) to go from 100.0 to 90.0. decimal keeps these
                 // steps exact, so the modulo test matches.
-                if (e % 10 == 0)
+                if (st.TotalHp % 10 == 0)
                 {
                     nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.spHurt),
                                 DYWriter.GetDYBytes(st.Id, Encoding.UTF8), DYWriter.GetDYBytes((int)st.TotalHp)));

@@ -37,8 +37,8 @@ namespace gamekz.UI
             // This control's Tag must hold the seat's offer number as text. int.Parse throws if it
             // is not numeric, and First throws if no entry in sps has that offer.
             string teamid = mp.gw.gameScene.sps.First(u => u.Value.offer == int.Parse(this.Tag.ToString())).Value.Id;
-            // The message is the code 17 followed by the team id in UTF-8.
-            mp.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes(17), DYWriter.GetDYBytes(teamid, Encoding.UTF8)));
+            // The message is op.tuser followed by the team id in UTF-8.
+            mp.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)op.tuser), DYWriter.GetDYBytes(teamid, Encoding.UTF8)));
         }
         private void img_T_MouseLeave(object sender, MouseEventArgs e)
         {
@@ -89,27 +89,26 @@ namespace gamekz.UI
 
         /// <summary>
         /// The Tag of bt_spReady is the only record of the ready state. Each call flips it and
-        /// sends code 9 with this player's id and the new state, so two calls return to the start.
+        /// sends op.ready with this player's id and the new state, so two calls return to the start.
         /// </summary>
         internal void ReadyOperation()
         {
             MainPage mp = Application.Current.RootVisual as MainPage;
-            Image img = (Image)bt_spReady;
-            if (img.Tag == null)
+            if (bt_spReady.Tag == null)
             {
 
                 // Set before the image swap so the hover handlers pick the cancel images from now
                 // on.
-                img.Tag = "ready";
-                img.Source = GameBase.GetImage("/gamekz;component/images/ui/canel1.png");
-                mp.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes(9)
+                bt_spReady.Tag = "ready";
+                bt_spReady.Source = GameBase.GetImage("/gamekz;component/images/ui/canel1.png");
+                mp.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)op.ready)
                     , DYWriter.GetDYBytes(mp.gw.gameScene.myId, Encoding.UTF8), DYWriter.GetDYBytes(true)));
             }
             else
             {
-                img.Tag = null;
-                img.Source = GameBase.GetImage("/gamekz;component/images/ui/ready1.png");
-                mp.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes(9)
+                bt_spReady.Tag = null;
+                bt_spReady.Source = GameBase.GetImage("/gamekz;component/images/ui/ready1.png");
+                mp.gw.gameScene.nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)op.ready)
                       , DYWriter.GetDYBytes(mp.gw.gameScene.myId, Encoding.UTF8), DYWriter.GetDYBytes(false)));
             }
         }
