@@ -40,7 +40,7 @@ namespace gamekz
 
         internal void update()
         {
-            // Screen Y grows downward, so FRONT lowers Y. Any unlisted state leaves position
+            // Screen Y grows downward, so up lowers Y. Any unlisted state leaves position
             // unchanged.
             if (keyState == keyStateEnum.up)
             {

@@ -347,7 +347,7 @@ namespace gamekz
                                 }
                                 else if (state == keyStateEnum.boom)
                                 {
-                                    // The Q attack costs 50 energy. With less than 50, the press
+                                    // The boom attack (K) costs 50 energy. With less than 50, the press
                                     // does nothing and sends nothing.
                                     if (gw.gameScene.myBody.TotalMp >= 50)
                                     {
@@ -383,7 +383,7 @@ namespace gamekz
                         }
                         if (state == keyStateEnum.fire)
                         {
-                            // Every F event charges power, including repeats that the check above
+                            // Every fire event charges power, including repeats that the check above
                             // filters out. Starting from 0, the values run 2, 4, … 100 and are
                             // reported at 20, 40, 60, 80 and 100. At 100 the next press resets
                             // power to 0.
@@ -408,7 +408,7 @@ namespace gamekz
                         }
                         if (state == keyStateEnum.tab)
                         {
-                            // E fires the special shot only at 80 power or more. Pressing E below
+                            // tab (L) fires the special shot only at 80 power or more. Pressing L below
                             // that still clears the charge to 0.
                             if (gw.gameScene.myBody.TotalPp >= 80)
                             {

@@ -39,7 +39,7 @@ namespace gamekz
 
             //准备时间检测
             readyChecker = new DispatcherTimer();
-            // Started on EnterOk and stopped when a readied message arrives for this player's
+            // Started on addSelf and stopped when a userCanBegin message arrives for this player's
             // slot. Until then it fires every 30 s.
             readyChecker.Interval = TimeSpan.FromSeconds(30);
             readyChecker.Tick += new EventHandler(readyChecker_Tick);
@@ -83,7 +83,7 @@ namespace gamekz
         }
 
         /// <summary>
-        /// Empty until EnterOk; the move report checks it to stay silent before joining.
+        /// Empty until addSelf; the move report checks it to stay silent before joining.
         /// </summary>
         internal string myId = string.Empty;
         sounder soundPlayer = new sounder();
@@ -102,7 +102,7 @@ namespace gamekz
                 spc.ReadyOperation();
             }
 
-            // Only the player in slot 0 sends op T with its own id, and only while the begin
+            // Only the player in slot 0 sends op.tuser with its own id, and only while the begin
             // button is visible.
             if (myBody.offer == 0)
             {
@@ -275,7 +275,7 @@ namespace gamekz
                             page = Application.Current.RootVisual as MainPage;
                             if (page.gw.gameScene.myId == userId)
                             {
-                                // Readiness moves the player from its current slot to slot 0. The
+                                // Becoming host moves the player from its current slot to slot 0. The
                                 // mark at the old slot is cleared first, because offer is
                                 // overwritten next.
                                 page.setReady(page.gw.gameScene.myBody.offer, false);
@@ -359,7 +359,7 @@ namespace gamekz
                         {
                             page = Application.Current.RootVisual as MainPage;
                             page.setCanBegin(offer, true);
-                            // A readied message for another slot only enables that slot. For this
+                            // A userCanBegin message for another slot only enables that slot. For this
                             // player's own slot it also ends the 30 s checker.
                             if (offer == myBody.offer)
                             {
@@ -442,7 +442,7 @@ namespace gamekz
                         {
                             WaitCallback cb=null;
                             dataCon.emSkin es = (dataCon.emSkin)innerOP;
-                               // Em3 takes a separate path. The screen flashes red twice, and only
+                               // The boss takes a separate path. The screen flashes red twice, and only
                                // after that is the enemy added and the boss HP bar shown.
                                if (es != dataCon.emSkin.boss)
                             {
@@ -872,7 +872,7 @@ namespace gamekz
                         if (collTest.CheckCollision(myBody, myBody.body, spv.Value, spv.Value.body))
                         {
                             // Marked inactive so the pickup is reported only once. The award stays
-                            // on screen until the server's eat_award disposes it.
+                            // on screen until the server's delWar disposes it.
                             spv.Value.active = false;
                             nmg.sendToServer(DYWriter.Merge(DYWriter.GetDYBytes((int)dataCon.op.colWar), DYWriter.GetDYBytes(myId, Encoding.UTF8), DYWriter.GetDYBytes((int)spv.Value.award), DYWriter.GetDYBytes(spv.Value.Id, Encoding.UTF8)));
                         }
@@ -925,7 +925,7 @@ namespace gamekz
                         {
                             //此处判定爆弹玩家碰撞
                             DisposeSpFire(sp.Key);//发送消息爆弹消失
-                            // Only shots flagged IsCurrentFire report sp_boom. Shots copied from
+                            // Only shots flagged IsCurrentFire report subEm. Shots copied from
                             // other players' attacks are removed locally without a report.
                             if (sp.Value.IsCurrentFire)
                             {
@@ -976,7 +976,7 @@ namespace gamekz
         /// </summary>
         private void moveTimer_Tick(object sender, EventArgs e)
         {
-            // Does nothing until EnterOk has set myId. moveCounter gains 20 per tick and resets at
+            // Does nothing until addSelf has set myId. moveCounter gains 20 per tick and resets at
             // 40, so a position is sent on every second tick (about every 40 ms), and only if it
             // changed.
             if (myId != string.Empty)
@@ -1177,7 +1177,7 @@ namespace gamekz
             {
                 emFire.Add(bt.Id, bt);
                 this.Children.Add(bt);
-                // Enemy fire starts its animation as soon as it is added. Enemies from em_entre
+                // Enemy fire starts its animation as soon as it is added. Enemies from addEm
                 // start theirs after AddEnemy.
                 bt.doAni();
             }
