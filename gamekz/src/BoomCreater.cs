@@ -10,8 +10,8 @@ namespace gamekz
     public class BoomCreater
     {
         /// <summary>
-        /// Builds five entries, each with a 5-character tag cut from a new Guid, paired with times
-        /// 100, 200, 300, 400 and 500. The tags are random hex and may collide.
+        /// Builds five entries, each with a 5-character tag cut from a new Guid, paired with the X
+        /// columns 100, 200, 300, 400 and 500. The tags are random hex and may collide.
         /// </summary>
         public static boomEff createEff()
         {

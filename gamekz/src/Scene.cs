@@ -446,8 +446,7 @@ namespace gamekz
                                // after that is the enemy added and the boss HP bar shown.
                                if (es != dataCon.emSkin.boss)
                             {
-                            // The start point is (-120, offerY), but X is then overwritten with
-                            // offerX.
+                            // It flies from (offerX, offerY) to the target point (-120, offerY).
                             bullet sf = new bullet(es, new Point(-120, offerY), Looper, dataCon.presonSkin.Em, 1, 15);
                             sf.emskin = es;
                             sf.X = offerX;
