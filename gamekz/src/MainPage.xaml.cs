@@ -178,7 +178,7 @@ namespace gamekz
 
             gw.gameScene.nmg.sendToServer(DYWriter.Merge
                 (DYWriter.GetDYBytes((int)op.begin), 
-                DYWriter.GetDYBytes(int.Parse(img_map.Tag.ToString()))));
+                DYWriter.GetDYBytes((int)img_map.Tag)));
         }
 
         private void bt_Begin_MouseLeave(object sender, MouseEventArgs e)
